@@ -5,6 +5,13 @@ namespace USB_VCP
 {
     public class PACKET_V2_COMM : PACKET_V2_BASE
     {
+        public enum FEATURE_TYPE
+        {
+            MOTOR_DB_ROM = 55,
+            READ_ECAT_REGISTER = 182,
+            USE_PACKET_TIMING = 186,
+        }
+
         /// <summary>
         /// Members without a value continue from the previous one: NETWORK_TYPE is 2, FW_VERSION
         /// 17, USEROUT_CNT 33. Inserting a member renumbers those after it up to the next explicit
