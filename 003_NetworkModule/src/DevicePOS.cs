@@ -225,10 +225,10 @@ namespace NetworkModule
                 return;
             }
 
-            bool bErasePending = false;
+            bool bEraseDone = false;
             // A non-flash area is erased in one request. Flash is erased in 64 KiB steps, so
             // 163840 bytes go as 65536, 65536 and 32768. Each step is polled until the device
-            // clears the pending flag.
+            // reports it done.
             if (memmap.Location != MEMORY_LOCATION.MEM_FLASH)
             {
                 if (!Comm.Command_Memory_Erase_Start(memmap.Location, memmap.Address, memmap.Length))
@@ -238,12 +238,12 @@ namespace NetworkModule
                 }
                 do
                 {
-                    if (!Comm.Command_Memory_Erase_Wait(memmap.Location, ref bErasePending))
+                    if (!Comm.Command_Memory_Erase_Wait(memmap.Location, out bEraseDone))
                     {
                         e.Result = FWUPDATE_RESULT.RESULT_ERR_COMM;
                         return;
                     }
-                } while (bErasePending);
+                } while (!bEraseDone);
             }
             else
             {
@@ -259,12 +259,12 @@ namespace NetworkModule
                     }
                     do
                     {
-                        if (!Comm.Command_Memory_Erase_Wait(memmap.Location, ref bErasePending))
+                        if (!Comm.Command_Memory_Erase_Wait(memmap.Location, out bEraseDone))
                         {
                             e.Result = FWUPDATE_RESULT.RESULT_ERR_COMM;
                             return;
                         }
-                    } while (bErasePending);
+                    } while (!bEraseDone);
                     address += erasesz;
                     length -= erasesz;
                 }
@@ -372,19 +372,19 @@ namespace NetworkModule
                         // but not logged.
                         switch (pkt.Level)
                         {
-                            case LOGLEVEL.LOGLVL_SYSTEM:
+                            case LOGLEVEL.LOGLEVEL_SYSTEM:
                                 m_Logger.Fatal("LOG-SYS {0}", pkt.TranslatedMessage);
                                 break;
-                            case LOGLEVEL.LOGLVL_CRITICAL:
+                            case LOGLEVEL.LOGLEVEL_CRITICAL:
                                 m_Logger.Fatal("LOG-CRT {0}", pkt.TranslatedMessage);
                                 break;
-                            case LOGLEVEL.LOGLVL_WARNING:
+                            case LOGLEVEL.LOGLEVEL_WARNING:
                                 m_Logger.Error("LOG-WRN {0}", pkt.TranslatedMessage);
                                 break;
-                            case LOGLEVEL.LOGLVL_DEBUG:
+                            case LOGLEVEL.LOGLEVEL_DEBUG:
                                 m_Logger.Warn("LOG-DBG {0}", pkt.TranslatedMessage);
                                 break;
-                            case LOGLEVEL.LOGLVL_TRACE:
+                            case LOGLEVEL.LOGLEVEL_TRACE:
                                 m_Logger.Info("LOG-TRC {0}", pkt.TranslatedMessage);
                                 break;
                         }
@@ -415,7 +415,7 @@ namespace NetworkModule
                 return;
 
             TimeSpan elapsedTime = TimeSpan.Zero, offsetTime = TimeSpan.Zero;
-            if (Comm.Command_RequestCurrentTime(ref elapsedTime, ref offsetTime))
+            if (Comm.Command_RequestCurrentTime(out elapsedTime, out offsetTime))
             {
                 if (bInitUpdate)
                 {

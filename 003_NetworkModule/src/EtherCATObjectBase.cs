@@ -48,25 +48,25 @@ namespace NetworkModule
         /// </summary>
         public OBJ_DATA_TYPE DataType
         {
-            // Types with no mapping, including UNKNOWN, are reported as TYPE_INT.
+            // Types with no mapping, including UNKNOWN, are reported as INT.
             get
             {
                 switch (m_type)
                 {
-                    case ECAT_DATA_TYPE.BOOL: return OBJ_DATA_TYPE.TYPE_BOOL;
-                    case ECAT_DATA_TYPE.INT8: return OBJ_DATA_TYPE.TYPE_CHAR;
-                    case ECAT_DATA_TYPE.INT16: return OBJ_DATA_TYPE.TYPE_SHORT;
-                    case ECAT_DATA_TYPE.INT: return OBJ_DATA_TYPE.TYPE_INT;
-                    case ECAT_DATA_TYPE.UINT8: return OBJ_DATA_TYPE.TYPE_U_CHAR;
-                    case ECAT_DATA_TYPE.UINT16: return OBJ_DATA_TYPE.TYPE_U_SHORT;
-                    case ECAT_DATA_TYPE.UINT: return OBJ_DATA_TYPE.TYPE_U_INT;
-                    case ECAT_DATA_TYPE.UINT64: return OBJ_DATA_TYPE.TYPE_U_LONG;
-                    case ECAT_DATA_TYPE.STRING: return OBJ_DATA_TYPE.TYPE_STRING;
-                    case ECAT_DATA_TYPE.HEX8: return OBJ_DATA_TYPE.TYPE_HEX8;
-                    case ECAT_DATA_TYPE.HEX16: return OBJ_DATA_TYPE.TYPE_HEX16;
-                    case ECAT_DATA_TYPE.HEX: return OBJ_DATA_TYPE.TYPE_HEX;
+                    case ECAT_DATA_TYPE.BOOL: return OBJ_DATA_TYPE.BOOL;
+                    case ECAT_DATA_TYPE.INT8: return OBJ_DATA_TYPE.INT8;
+                    case ECAT_DATA_TYPE.INT16: return OBJ_DATA_TYPE.INT16;
+                    case ECAT_DATA_TYPE.INT: return OBJ_DATA_TYPE.INT;
+                    case ECAT_DATA_TYPE.UINT8: return OBJ_DATA_TYPE.UINT8;
+                    case ECAT_DATA_TYPE.UINT16: return OBJ_DATA_TYPE.UINT16;
+                    case ECAT_DATA_TYPE.UINT: return OBJ_DATA_TYPE.UINT;
+                    case ECAT_DATA_TYPE.UINT64: return OBJ_DATA_TYPE.UINT64;
+                    case ECAT_DATA_TYPE.STRING: return OBJ_DATA_TYPE.STRING;
+                    case ECAT_DATA_TYPE.HEX8: return OBJ_DATA_TYPE.HEX8;
+                    case ECAT_DATA_TYPE.HEX16: return OBJ_DATA_TYPE.HEX16;
+                    case ECAT_DATA_TYPE.HEX: return OBJ_DATA_TYPE.HEX;
                 }
-                return OBJ_DATA_TYPE.TYPE_INT;
+                return OBJ_DATA_TYPE.INT;
             }
         }
         ECAT_DATA_TYPE m_type = ECAT_DATA_TYPE.UNKNOWN;

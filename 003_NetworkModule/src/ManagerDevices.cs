@@ -137,7 +137,7 @@ namespace NetworkModule
 			//read network type
 			IVCPComm_Network netFunc = null;
 			uint networktype;
-			if (comm.Command_GetDeviceInfo(PACKET_V2_COMM.INFO_TYPE.NetworkType, out networktype))
+			if (comm.Command_GetDeviceInfo(PACKET_V2_COMM.INFO_TYPE.NETWORK_TYPE, out networktype))
 			{
 				// 6 is the only value treated as EtherCAT.
 				if (networktype == 6)

@@ -163,6 +163,14 @@ namespace NetworkModule
             }
         }
 
+        /// <summary>
+        /// The nested item at this bit offset and size, or null.
+        /// </summary>
+        public NestMotorDBItem GetItem(byte offset, byte size)
+        {
+            return m_listNested.Find(item => item.Offset == offset && item.Size == size);
+        }
+
         public override string ToString()
         {
             // For Value -1, INT gives "-1", UINT gives "4294967295", and HEX gives "0xFFFFFFFF".

@@ -25,7 +25,7 @@ namespace NetworkModule
                 return DOWNLOAD_RESULT.WRONGFILE;
             }
 
-            // Stays 0 when the drive lacks ROM commands or Init returns false. Only FAILED stops
+            // Stays 0 when the drive lacks ROM commands or Init returns false. Only ERROR stops
             // the download.
             MOTORDBROM_ACCESS memory_access = 0;
 
@@ -36,18 +36,18 @@ namespace NetworkModule
 
             if (comm.isCMD_Available_MotorDBROM)
             {
-                if (comm.Command_MotorDBROM_Init(ref memory_access))
+                if (comm.Command_MotorDBROM_Init(out memory_access))
                 {
-                    // Polls once per millisecond while the state reads DOING. A failed Is_Ready
+                    // Polls once per millisecond while the state reads BUSY. A failed Is_Ready
                     // call also ends the wait and leaves the last state in place.
                     do
                     {
                         Thread.Sleep(1);
                     }
-                    while (comm.Command_MotorDBROM_Is_Ready(ref memory_access) && memory_access == MOTORDBROM_ACCESS.DOING);
+                    while (comm.Command_MotorDBROM_Is_Ready(out memory_access) && memory_access == MOTORDBROM_ACCESS.BUSY);
                 }
 
-                if (memory_access == MOTORDBROM_ACCESS.FAILED)
+                if (memory_access == MOTORDBROM_ACCESS.ERROR)
                     return DOWNLOAD_RESULT.CMDFAILED;
             }
 
@@ -108,17 +108,17 @@ namespace NetworkModule
             {
                 for (ushort i = 0; i < motorDBFile.CmdList.Count; i++)
                 {
-                    if (!comm.Command_MotorDBROM_WriteItem(i, ref memory_access))
+                    if (!comm.Command_MotorDBROM_WriteItem(i, out memory_access))
                         return DOWNLOAD_RESULT.CMDFAILED;
 
-                    if (memory_access == MOTORDBROM_ACCESS.FAILED)
+                    if (memory_access == MOTORDBROM_ACCESS.ERROR)
                         return DOWNLOAD_RESULT.CMDFAILED;
                 }
 
-                if (!comm.Command_MotorDBROM_WriteDone(ref memory_access))
+                if (!comm.Command_MotorDBROM_WriteDone(out memory_access))
                     return DOWNLOAD_RESULT.CMDFAILED;
 
-                if (memory_access == MOTORDBROM_ACCESS.FAILED)
+                if (memory_access == MOTORDBROM_ACCESS.ERROR)
                     return DOWNLOAD_RESULT.CMDFAILED;
             }
 

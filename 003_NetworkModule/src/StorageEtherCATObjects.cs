@@ -256,7 +256,7 @@ namespace NetworkModule
                     // Each query passes the last returned index, and the reply becomes the next
                     // query. The walk stops on a failed read, on index 0, or when the reply
                     // repeats the query, which also stops a walk that would never advance.
-                    if (!m_Comm.Command_ECAT_ReadObjectInfo(nextObjectID, ref objInfo) ||
+                    if (!m_Comm.Command_ECAT_ReadObjectInfo(nextObjectID, out objInfo) ||
                         objInfo.Index == 0 || nextObjectID == objInfo.Index)
                     {
                         break;
@@ -308,7 +308,7 @@ namespace NetworkModule
 
                             // A subindex whose description fails to read is skipped, so SubObjects
                             // may have gaps.
-                            if (subObject == null && m_Comm.Command_ECAT_ReadObjectDescription(objectInfo.ID, j, ref objDesc))
+                            if (subObject == null && m_Comm.Command_ECAT_ReadObjectDescription(objectInfo.ID, j, out objDesc))
                             {
                                 subObject = new EtherCATSubObjectInfo(objDesc);
                                 objectInfo.SubObjects.Add(subObject);
@@ -543,7 +543,7 @@ namespace NetworkModule
             }
 
             ECATOBJ_DESC objDesc = default(ECATOBJ_DESC);
-            if (m_Comm.Command_ECAT_ReadObjectDescription(id, subindex, ref objDesc))
+            if (m_Comm.Command_ECAT_ReadObjectDescription(id, subindex, out objDesc))
             {
                 if (m_Comm.Command_ECAT_ReadObjectBuffer(id, subindex, out byte[] buffer, out ushort err))
                 {

@@ -126,7 +126,7 @@ namespace NetworkModule
                 // Polls until the drive reports the erase done. There is no delay between polls.
                 do
                 {
-                    m_Comm.Command_Memory_Erase_Wait(loc, ref eraseDone);
+                    m_Comm.Command_Memory_Erase_Wait(loc, out eraseDone);
                 } while (!eraseDone);
                 m_Comm.Command_Memory_WriteEnable(loc, addr, len, false);
             }
@@ -145,7 +145,7 @@ namespace NetworkModule
                     bool eraseDone = false;
                     do
                     {
-                        m_Comm.Command_Memory_Erase_Wait(loc, ref eraseDone);
+                        m_Comm.Command_Memory_Erase_Wait(loc, out eraseDone);
                     } while (!eraseDone);
                     m_Comm.Command_Memory_WriteEnable(loc, addr, lenEraseUnit, false);
 

@@ -153,7 +153,7 @@ namespace NetworkModule
             foreach (ObjectInfo item in ObjectsInfo)
             {
                 index++;
-                if (m_Comm.Command_ReadMotionObject_Info(item.ID, ref objinfo))
+                if (m_Comm.Command_ReadMotionObject_Info(item.ID, out objinfo))
                     item.UpdateAttributes(objinfo);
 
                 if (!m_Comm.IsConnected)

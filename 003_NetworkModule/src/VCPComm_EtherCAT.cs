@@ -23,6 +23,18 @@ namespace NetworkModule
 		public const byte ECM_SAFEOP = 0x04;
 		public const byte ECM_OP = 0x08;
 
+		/// <summary>
+		/// EtherCAT state machine states as Status_ESM reports them (the ECM_* values).
+		/// </summary>
+		public enum ESM_STATUS
+		{
+			INIT = ECM_INIT,
+			PREOP = ECM_PREOP,
+			BOOT = ECM_BOOT,
+			SAFEOP = ECM_SAFEOP,
+			OP = ECM_OP,
+		}
+
 		public const ushort ECATOBJID_DEVICENAME = 0x1008;
 		public const ushort ECATOBJID_HARDWAREVERSION = 0x1009;
 		public const ushort ECATOBJID_SOFTWAREVERSION = 0x100A;
@@ -543,8 +555,9 @@ namespace NetworkModule
 			{
 				// Link for port n is bit 4+n of the low byte, so port 1 uses bit 5.
 				bLinkStatus = (regDLStaMask0 & (1 << (4 + nPortNo))) != 0;
-				bLoopStatus = (regDLStaMask1 & (1 << (0 + nPortNo))) != 0;
-				bCommStatus = (regDLStaMask1 & (1 << (1 + nPortNo))) != 0;
+				// Loop and Comm for port n are bits 2n and 2n+1 of the high byte.
+				bLoopStatus = (regDLStaMask1 & (1 << (0 + nPortNo * 2))) != 0;
+				bCommStatus = (regDLStaMask1 & (1 << (1 + nPortNo * 2))) != 0;
 				// Lost-link counters sit at 0x10+n. Port 3 needs index 0x13, which is why 20 bytes
 				// are read from 0x0300. Invalid frame and RX error counters are paired at 2n and
 				// 2n+1, and forwarded counters are at 8+n.
@@ -554,5 +567,13 @@ namespace NetworkModule
 				nErrFowarded = regRxErr[8 + nPortNo];
 			}
 		}
+	}
+
+	/// <summary>
+	/// Synchronization type of 0x1C32 sub 1 (the monitor shows 1 as SM Event and 2 as DC Sync).
+	/// </summary>
+	public enum ESM_SYNC_MODE
+	{
+		DCSync = 2,
 	}
 }

@@ -8,16 +8,16 @@ namespace NetworkModule
 		public StorageMotorDB MotorDB { get; }
 
 		/// <summary>
-		/// Only EZISERVO_POS and EZISERVO2_ABS get dedicated storage. Every other type uses
+		/// Only Alleria_POS and Alleria_SERVO2_ABS get dedicated storage. Every other type uses
 		/// StorageMotorDBAlleriaSERVO2.
 		/// </summary>
 		public VCPComm_MotorDB(IVCPComm comm  , DEVICE_TYPE basetype)
 		{
 			this.Comm = comm;
 
-			if (basetype == DEVICE_TYPE.EZISERVO_POS)
+			if (basetype == DEVICE_TYPE.Alleria_POS)
 				this.MotorDB = new StorageMotorDBAlleriaPOS(Comm);
-			else if (basetype == DEVICE_TYPE.EZISERVO2_ABS)
+			else if (basetype == DEVICE_TYPE.Alleria_SERVO2_ABS)
 				this.MotorDB = new StorageMotorDBAlleriaSERVO2ABS(Comm);
 			else
 				this.MotorDB = new StorageMotorDBAlleriaSERVO2(Comm);

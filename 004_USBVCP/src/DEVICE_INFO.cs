@@ -58,5 +58,6 @@ namespace USB_VCP
         /// ALLERIA-STEP-POS
         /// </summary>
         Alleria_POS = 4,
+        DEVICE_POS = Alleria_POS,
     }
 }

@@ -373,6 +373,12 @@ namespace USB_VCP
             public Int16 nSyncDiff;
             public byte nType;
             public byte uSyncCnt;
+
+            /// <summary>
+            /// Values of nType: a DC sync packet on time, repeated in one cycle or overlapping the
+            /// next cycle, or an SM event packet.
+            /// </summary>
+            public enum eTYPE { DCSYNC_NORMAL, DCSYNC_DUPLICATED, DCSYNC_OVERLAPPED, SYNC_EVENT }
         }
 
         public TIMING_DATA[] TimingData { get; private set; }
