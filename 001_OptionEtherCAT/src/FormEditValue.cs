@@ -20,7 +20,7 @@ namespace OptionEtherCAT
         #region constructor
 
         /// <summary>
-        /// The current value is shown and pre-filled as the editable text. For ENUM objects, each
+        /// The current value is shown and pre-filled as the editable text. For objects with a value list, each
         /// choice is listed as "key: comment", the form GetValue cuts at ':'.
         /// </summary>
         public FormEditValue(VCPComm_EtherCAT comm, EtherCATObjectBase objinfo)
@@ -35,7 +35,7 @@ namespace OptionEtherCAT
 
             switch (objinfo.CommentType)
             {
-                case COMMENT_TYPE.ENUM:
+                case COMMENT_TYPE.VALUE:
                     {
                         List<int> keys = objinfo.GetKeyList();
                         List<string> comments = new List<string>();

@@ -6,6 +6,7 @@ using System.Linq;
 using System.Text;
 using System.Windows.Forms;
 using System.Xml;
+using USB_VCP;
 
 namespace OptionEtherCAT
 {
@@ -363,6 +364,43 @@ namespace OptionEtherCAT
 				if (dlgopen.ShowDialog() == DialogResult.OK)
 				{
 					LoadFromFile(commEthercat, device.ModelDesc, dlgopen.FileName);
+				}
+			}
+		}
+
+		/// <summary>
+		/// Writes a chosen .efw file to the drive through DevicePOS.WorkFirmwareUpdate, run as a
+		/// loader job, then shows the message for its FWUPDATE_RESULT. A job that ends without a
+		/// result (cancelled when the drive disconnects) shows the cancel message.
+		/// </summary>
+		public static void FirmwareUpdate(DevicePOS device)
+		{
+			if (device.IsConnected())
+			{
+				OpenFileDialog dlgopen = new OpenFileDialog();
+				dlgopen.Filter = Properties.Resources.KEYWORD_FWFILE_FILTER;
+				dlgopen.Title = Properties.Resources.TITLE_FWUPDATE;
+				if (dlgopen.ShowDialog() == DialogResult.OK)
+				{
+					device.FirmwareFileName = dlgopen.FileName;
+					object result = null;
+					device.DataLoaderMng.AddLoadingQueue(new DataLoader((sender, e) => { device.WorkFirmwareUpdate(sender, e); result = e.Result; }), () =>
+					{
+						string msg;
+						switch (result as FWUPDATE_RESULT?)
+						{
+							case FWUPDATE_RESULT.RESULT_SUCCESS: msg = Properties.Resources.MESSAGE_FWUPDATE_SUCCESS; break;
+							case FWUPDATE_RESULT.RESULT_SUCCESS_REBOOT: msg = Properties.Resources.MESSAGE_FWUPDATE_SUCCESS_REBOOT; break;
+							case FWUPDATE_RESULT.RESULT_ERR_FILENOTEXIST: msg = Properties.Resources.MESSAGE_FWUPDATE_FAIL_FILENOTEXIST; break;
+							case FWUPDATE_RESULT.RESULT_ERR_FILEACCESS: msg = Properties.Resources.MESSAGE_FWUPDATE_FAIL_FILEACCESS; break;
+							case FWUPDATE_RESULT.RESULT_ERR_FILECHECKSUM: msg = Properties.Resources.MESSAGE_FWUPDATE_FAIL_FILECHECKSUM; break;
+							case FWUPDATE_RESULT.RESULT_ERR_NOTMATCH: msg = Properties.Resources.MESSAGE_FWUPDATE_FAIL_NOTMATCH; break;
+							case FWUPDATE_RESULT.RESULT_ERR_ROMAREA: msg = Properties.Resources.MESSAGE_FWUPDATE_FAIL_ROMAREA; break;
+							case FWUPDATE_RESULT.RESULT_ERR_COMM: msg = Properties.Resources.MESSAGE_FWUPDATE_FAIL_COMM; break;
+							default: msg = Properties.Resources.MESSAGE_FWUPDATE_CANCEL; break;
+						}
+						MessageBox.Show(msg, Properties.Resources.TITLE_FWUPDATE);
+					});
 				}
 			}
 		}

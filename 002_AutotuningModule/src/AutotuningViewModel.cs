@@ -14,6 +14,7 @@ using DevExpress.Mvvm.UI;
 using Microsoft.Win32;
 using Threading = System.Threading;
 using AutotuningModule.AtCommand;
+using AutotuningModule.ViewModel;
 
 namespace AutotuningModule
 {
@@ -163,7 +164,7 @@ namespace AutotuningModule
         /// 오토튜닝 데이터 수집 주기 관련 데이터
         /// </summary>
         public ControlValue<DataSamplingPeriodTypes> DataSamplingPeriod { get; set; }
-          = new ControlValue<DataSamplingPeriodTypes>(DataSamplingPeriodTypes.D0_25ms, DataSamplingPeriodTypes.D0_25ms, DataSamplingPeriodTypes.D8ms);
+          = new ControlValue<DataSamplingPeriodTypes>(DataSamplingPeriodTypes.Period0, DataSamplingPeriodTypes.Period0, DataSamplingPeriodTypes.Period4);
 
         /// <summary>
         /// 데이터 수집 주기를 float으로 반환한다. 단위는 ms.
@@ -185,8 +186,8 @@ namespace AutotuningModule
             DataSamplingPeriod.RawValue = (DataSamplingPeriodTypes)rawValue;
             if (withDisplay)
             {
-                // The comparisons use enum order; for example, a raw value above D8ms displays as
-                // D8ms.
+                // The comparisons use enum order; for example, a raw value above Period4 displays as
+                // Period4.
                 if (DataSamplingPeriod.RawValue > DataSamplingPeriod.Maximum)
                 {
                     DataSamplingPeriod.Display = DataSamplingPeriod.Maximum;
@@ -666,7 +667,7 @@ namespace AutotuningModule
             OneShotCommands eCmd = (OneShotCommands)parameter;
             switch (eCmd)
             {
-                case OneShotCommands.ResetAlarm:
+                case OneShotCommands.AlarmReset:
                     RequestResetAlarm();
                     break;
                 default:

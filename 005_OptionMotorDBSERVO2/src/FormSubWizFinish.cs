@@ -36,7 +36,7 @@ namespace OptionMotorDBSERVO2
 				String text = Properties.Resources.MESSAGE_ENCCALIB_DONE;
 				text += System.Environment.NewLine + System.Environment.NewLine;
 				// The step size is formatted by the MESSAGEFORMAT_FBSTEPSIZE resource string.
-				text += String.Format(Properties.Resources.MESSAGEFORMAT_FBSTEPSIZE, m_CalibrationData.FBStepSize_Result);
+				text += String.Format(Properties.Resources.MESSAGEFORMAT_FBSTEPSIZE, m_CalibrationData.FBStepSize_Result, 1);
 				labelResult.Text = text;
 			}
 			else

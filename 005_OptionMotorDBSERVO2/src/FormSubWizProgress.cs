@@ -84,6 +84,7 @@ namespace OptionMotorDBSERVO2
 
             bgworker = new BackgroundWorker();
             bgworker.WorkerReportsProgress = true;
+            bgworker.WorkerSupportsCancellation = true;
             bgworker.DoWork += new DoWorkEventHandler(WorkLoading);
             bgworker.ProgressChanged += new ProgressChangedEventHandler(bgworker_ProgressChanged);
             bgworker.RunWorkerCompleted += new RunWorkerCompletedEventHandler(bgworker_RunWorkerCompleted);

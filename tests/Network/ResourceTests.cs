@@ -21,11 +21,13 @@ namespace Tests.Network
                 ("OBJ_PP_STATUS", 6), ("OBJ_HP_STATUS", 7), ("OBJ_GINPUT", 8), ("OBJ_GOUTPUT", 9), ("OBJ_DRV_EVENT", 10),
                 ("OBJ_CUR_POS", 16), ("OBJ_TARGET_POS", 17), ("OBJ_START_SPD", 18), ("OBJ_MOVE_SPD", 19),
                 ("OBJ_POS_ACCR", 20), ("OBJ_POS_DECR", 21), ("OBJ_USE_ENCCNT", 22) };
-            foreach (StorageObjectsList list in new StorageObjectsList[] { new StorageObjectsListAlleriaSERVO2(null), new StorageObjectsListAlleriaPOS(null) })
+            // The servo list adds the two parameters the autotuning screen reads by name.
+            var servoIds = ids.Concat(new[] { ("PULSEPERREVOLUTION", 48), ("DriveSpeedMax", 49) }).ToArray();
+            foreach (var (list, expected) in new[] { ((StorageObjectsList)new StorageObjectsListAlleriaSERVO2(null), servoIds), (new StorageObjectsListAlleriaPOS(null), ids) })
             {
                 Assert.True(list.Init());
-                Assert.Equal(ids.Length, list.ObjectsInfo.Count);
-                foreach (var (name, id) in ids)
+                Assert.Equal(expected.Length, list.ObjectsInfo.Count);
+                foreach (var (name, id) in expected)
                     Assert.Equal(id, list.FindObject(name).ID);
                 Assert.NotNull(list.OBJ_DRV_EVENT);
             }

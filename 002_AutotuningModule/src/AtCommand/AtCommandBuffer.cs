@@ -128,12 +128,12 @@ namespace AutotuningModule.AtCommand
             private set { _data3 = (UInt32)(((_data3 & ~PosRefRawMask) | ((value << PosRefIndex) & PosRefRawMask))); }
         }
 
-        public AtCommandBuffer() : base(FunctionCodes.AtBuffer) { }
+        public AtCommandBuffer() : base(FunctionCodes.IsFinished) { }
 
         /// <summary>
         /// Only the three type bits are written. Higher bits are dropped, so 9 is stored as 1.
         /// </summary>
-        public AtCommandBuffer(ushort type) : base(FunctionCodes.AtBuffer)
+        public AtCommandBuffer(ushort type) : base(FunctionCodes.IsFinished)
         {
             Type = type;
         }
@@ -141,7 +141,7 @@ namespace AutotuningModule.AtCommand
         /// <summary>
         /// Stores both words exactly as given, with no decoding.
         /// </summary>
-        public AtCommandBuffer(ushort data1, UInt32 data2) : base(FunctionCodes.AtBuffer)
+        public AtCommandBuffer(ushort data1, UInt32 data2) : base(FunctionCodes.IsFinished)
         {
             _data1 = data1;
             _data2 = data2;

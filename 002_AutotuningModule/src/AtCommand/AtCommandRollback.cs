@@ -14,7 +14,7 @@ namespace AutotuningModule.AtCommand
             set { _data1 = (ushort)(((_data1 & ~OptionRawMask) | (((ushort)value << OptionIndex) & OptionRawMask))); }
         }
 
-        public AtCommandRollback() : base(FunctionCodes.AtRollback) { }
+        public AtCommandRollback() : base(FunctionCodes.Rollback) { }
 
         /// <summary>
         /// Undefined (4) does not fit the two-bit field, so the getter never yields it.

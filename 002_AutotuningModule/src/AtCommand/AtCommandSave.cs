@@ -5,6 +5,6 @@ namespace AutotuningModule.AtCommand
     /// </summary>
     public class AtCommandSave : AtCommandBase
     {
-        public AtCommandSave() : base(FunctionCodes.AtSave) { }
+        public AtCommandSave() : base(FunctionCodes.Save) { }
     }
 }

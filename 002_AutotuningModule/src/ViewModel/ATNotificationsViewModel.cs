@@ -66,15 +66,15 @@ namespace AutotuningModule.ViewModel
             {
                 switch (task.Result)
                 {
-                    case NotificationResult.None:
+                    case NotificationResult.Activated:
                         break;
-                    case NotificationResult.Yes:
+                    case NotificationResult.UserCanceled:
                         break;
-                    case NotificationResult.No:
+                    case NotificationResult.TimedOut:
                         break;
-                    case NotificationResult.OK:
+                    case NotificationResult.ApplicationHidden:
                         break;
-                    case NotificationResult.Cancel:
+                    case NotificationResult.Dropped:
                         break;
                     default:
                         break;

@@ -1,0 +1,11 @@
+// Stand-in for DevExpress.Utils.DefaultBoolean, written from its callers in 001 and 005: a
+// three-state option where Default leaves the choice to the control.
+namespace DevExpress.Utils
+{
+    public enum DefaultBoolean
+    {
+        True,
+        False,
+        Default
+    }
+}

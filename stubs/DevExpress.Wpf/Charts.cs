@@ -1,0 +1,23 @@
+// Stand-in for DevExpress.Xpf.Charts (not the vendor's library): the crosshair enums that
+// 002_AutotuningModule's graph view model names.
+namespace DevExpress.Xpf.Charts
+{
+    public enum CrosshairSnapMode
+    {
+        NearestArgument,
+        NearestValue
+    }
+
+    public enum CrosshairContentShowMode
+    {
+        Default,
+        Legend,
+        Label
+    }
+
+    public enum CrosshairLinesMode
+    {
+        Auto,
+        Free
+    }
+}

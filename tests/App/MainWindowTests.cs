@@ -1,0 +1,169 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.Linq;
+using System.Threading;
+using System.Windows.Forms;
+using OptionEtherCAT;
+using OptionMotorDBSERVO2;
+using ServoDrive;
+using Tests.Drive;
+using Xunit;
+
+namespace Tests.App
+{
+    /// <summary>
+    /// The main window against the simulated drive: connect, drive log, screens, disconnect.
+    /// Menu entries are clicked as a user would (PerformClick); modal dialogs that a click opens
+    /// are closed again by a timer, and exceptions from event handlers are collected.
+    /// </summary>
+    [Collection(DriveCollection.Name)]
+    public class MainWindowTests
+    {
+        [Fact]
+        public void ConnectsToTheListedPortAndShowsTheDriveLog()
+        {
+            using (var form = Connect(DriveFixture.PortV2))
+            {
+                Assert.StartsWith("ServoDrive - ", form.Text);
+                Assert.False(Item(form, "&Connect").Enabled);
+                ListBox log = form.Controls.OfType<ListBox>().Single();
+                Assert.True(WaitFor(() => log.Items.Cast<string>().Any(l => l.Contains("Hello from the simulated drive"))));
+            }
+        }
+
+        [Fact]
+        public void EtherCATEntriesOpenTheirScreens()
+        {
+            using (var form = Connect(DriveFixture.PortV2))
+            {
+                var errors = CatchErrors(() =>
+                {
+                    foreach (string entry in new[] { "&Monitor", "&Parameters", "&Object list", "&Diagnosis history", "&Network status", "Packet &timing" })
+                        Item(form, entry).PerformClick();
+                    WaitFor(() => false, 1500);     // a few cyclic updates
+                    Assert.Equal(new[] { typeof(SubFormEtherCATMonitor), typeof(SubFormEtherCATParameters), typeof(SubFormEtherCATObjectList),
+                        typeof(SubFormDiagnosisHistory), typeof(SubFormEtherCATNetworkStatus), typeof(FormPacketTiming) },
+                        form.MdiChildren.Select(c => c.GetType()));
+
+                    Assert.Contains(typeof(FormECATPDOMapping), ClosingModals(() => Item(form, "PDO &mapping").PerformClick()));
+                    Assert.Contains(typeof(FormEfwMotorDBConverter), ClosingModals(() => Item(form, "&EFW motor DB converter").PerformClick()));
+                    foreach (string entry in new[] { "&Save parameters", "&Restore default parameters", "E&xport parameters...", "&Import parameters...", "&Firmware update..." })
+                        Assert.NotEmpty(ClosingModals(() => Item(form, entry).PerformClick()));
+                });
+                Assert.Empty(errors);
+            }
+        }
+
+        [Fact]
+        public void MotorDBEntriesOpenTheirScreens()
+        {
+            using (var form = Connect(DriveFixture.PortV2))
+            {
+                var errors = CatchErrors(() =>
+                {
+                    Item(form, "Motor DB &table").PerformClick();
+                    WaitFor(() => false, 1000);
+                    Assert.IsType<SubFormMotorDBTable>(form.MdiChildren.Single());
+
+                    Assert.Contains(typeof(FormSERVO2EncRes), ClosingModals(() => Item(form, "&Encoder resolution").PerformClick()));
+                    Assert.Contains(typeof(FormCalibrationWizard), ClosingModals(() => Item(form, "Encoder &calibration").PerformClick()));
+                    foreach (string entry in new[] { "Motor DB &download...", "&Save motor DB", "Motor &info download...", "&Autotuning" })
+                        Assert.NotEmpty(ClosingModals(() => Item(form, entry).PerformClick()));
+                });
+                Assert.Empty(errors);
+            }
+        }
+
+        [Fact]
+        public void DisconnectClosesTheDriveScreens()
+        {
+            using (var form = Connect(DriveFixture.PortV2))
+            {
+                Item(form, "&Monitor").PerformClick();
+                Item(form, "Motor DB &table").PerformClick();
+                Assert.Equal(2, form.MdiChildren.Length);
+
+                Item(form, "D&isconnect").PerformClick();
+                Assert.True(WaitFor(() => form.MdiChildren.Length == 0));
+                Assert.True(Item(form, "&Connect").Enabled);
+                Assert.False(Item(form, "&Monitor").Enabled);
+                Assert.True(Item(form, "&EFW motor DB converter").Enabled);
+            }
+        }
+
+        internal static FormMain Connect(string port)
+        {
+            var form = new FormMain();
+            form.Show();
+            var combo = form.MainMenuStrip.Items.OfType<ToolStripComboBox>().Single();
+            Assert.Contains(port, combo.Items.Cast<string>());
+            Assert.False(Item(form, "&Monitor").Enabled);
+            combo.SelectedItem = port;
+            Item(form, "&Connect").PerformClick();
+            Assert.True(Item(form, "&Monitor").Enabled);
+            return form;
+        }
+
+        internal static ToolStripMenuItem Item(Form form, string text)
+        {
+            return form.MainMenuStrip.Items.OfType<ToolStripMenuItem>()
+                .SelectMany(m => m.DropDownItems.OfType<ToolStripMenuItem>())
+                .Single(i => i.Text == text);
+        }
+
+        /// <summary>
+        /// Runs click and closes every modal window that it opens; returns their types.
+        /// </summary>
+        internal static List<Type> ClosingModals(Action click)
+        {
+            var shown = new List<Type>();
+            using (var timer = new System.Windows.Forms.Timer { Interval = 300 })
+            {
+                timer.Tick += (s, e) =>
+                {
+                    foreach (Form modal in Application.OpenForms.Cast<Form>().Where(f => f.Modal).ToList())
+                    {
+                        shown.Add(modal.GetType());
+                        modal.Close();
+                    }
+                };
+                timer.Start();
+                click();
+            }
+            return shown;
+        }
+
+        /// <summary>
+        /// Runs the steps and returns the exceptions that event handlers threw meanwhile.
+        /// </summary>
+        internal static List<Exception> CatchErrors(Action steps)
+        {
+            var errors = new List<Exception>();
+            ThreadExceptionEventHandler handler = (s, e) => errors.Add(e.Exception);
+            Application.ThreadException += handler;
+            try
+            {
+                steps();
+            }
+            finally
+            {
+                Application.ThreadException -= handler;
+            }
+            return errors;
+        }
+
+        internal static bool WaitFor(Func<bool> done, int ms = 5000)
+        {
+            var watch = Stopwatch.StartNew();
+            while (!done())
+            {
+                if (watch.ElapsedMilliseconds > ms)
+                    return false;
+                Application.DoEvents();
+                Thread.Sleep(20);
+            }
+            return true;
+        }
+    }
+}
