@@ -7,7 +7,7 @@ from simdrive import u8, u16, u32, i32, cstr
 
 # Identity; the model description 004_USBVCP/ModelDesc/model_SIMDRIVE.xml matches these.
 DEVICE_NAME = "SIMDRIVE-SERVO"
-VENDOR_ID = 0x00000000		# matches no ESI resource, so 003 walks the dictionary (0x91/0xB1)
+VENDOR_ID = 0x0FA00000		# picks the SERVO ESI resource for the diagnosis texts
 PRODUCT_CODE = 0x00000101
 REVISION = 0x00010000
 SERIAL = 0x00000001
@@ -156,7 +156,6 @@ def register(drive):
 	drive.device_info = dict(DEVICE_INFO)
 	drive.features = {v: set(f) for v, f in FEATURES.items()}
 	drive.loglevel = 0
-	drive.start = time.monotonic()
 	drive.obj_hooks = {}	# motion object id -> fn(drive, obj) after a write
 	drive.ecat_hooks = {}	# (index, sub) -> fn(drive, index, sub) after a write
 

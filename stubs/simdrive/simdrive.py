@@ -75,6 +75,7 @@ class Drive:
 		self.lock = threading.Lock()
 		self.verbose = False
 		self.log_no = 0
+		self.start = time.monotonic()	# the drive's clock: log stamps and the time request
 
 	# registration
 	def on(self, version, cmd, handler):
@@ -102,7 +103,7 @@ class Drive:
 		"""Sends text as drive log frames (V1 0x40, V2 0x10), split over frames as the host joins them."""
 		data = text.encode("utf-8")
 		chunks = [data[i:i + 50] for i in range(0, len(data), 50)] or [b""]
-		ms = int(time.monotonic() * 1000) & 0xFFFFFFFF
+		ms = int((time.monotonic() - self.start) * 1000) & 0xFFFFFFFF
 		self.log_no = (self.log_no + 1) & 0x0F	# the parts of one message share No
 		for n, chunk in enumerate(chunks):
 			info = 0x80 | self.log_no | (0x40 if n + 1 < len(chunks) else 0)
