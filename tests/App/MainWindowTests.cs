@@ -18,91 +18,90 @@ namespace Tests.App
     /// are closed again by a timer, and exceptions from event handlers are collected.
     /// </summary>
     [Collection(DriveCollection.Name)]
-    public class MainWindowTests
+    public class MainWindowTests : IDisposable
     {
+        FormMain form;
+
+        /// <summary>
+        /// Closes the main window as a user does: only Close raises FormClosed, which disconnects
+        /// the drive and stops its polling threads (Dispose alone leaves them reading the port).
+        /// </summary>
+        public void Dispose() => form?.Close();
+
         [Fact]
         public void ConnectsToTheListedPortAndShowsTheDriveLog()
         {
-            using (var form = Connect(DriveFixture.PortV2))
-            {
-                Assert.StartsWith("ServoDrive - ", form.Text);
-                Assert.False(Item(form, "&Connect").Enabled);
-                ListBox log = form.Controls.OfType<ListBox>().Single();
-                Assert.True(WaitFor(() => log.Items.Cast<string>().Any(l => l.Contains("Hello from the simulated drive"))));
-            }
+            Connect(DriveFixture.PortV2);
+            Assert.StartsWith("ServoDrive - ", form.Text);
+            Assert.False(Item(form, "&Connect").Enabled);
+            ListBox log = form.Controls.OfType<ListBox>().Single();
+            Assert.True(WaitFor(() => log.Items.Cast<string>().Any(l => l.Contains("Hello from the simulated drive"))));
         }
 
         [Fact]
         public void EtherCATEntriesOpenTheirScreens()
         {
-            using (var form = Connect(DriveFixture.PortV2))
+            Connect(DriveFixture.PortV2);
+            var errors = CatchErrors(() =>
             {
-                var errors = CatchErrors(() =>
-                {
-                    foreach (string entry in new[] { "&Monitor", "&Parameters", "&Object list", "&Diagnosis history", "&Network status", "Packet &timing" })
-                        Item(form, entry).PerformClick();
-                    WaitFor(() => false, 1500);     // a few cyclic updates
-                    Assert.Equal(new[] { typeof(SubFormEtherCATMonitor), typeof(SubFormEtherCATParameters), typeof(SubFormEtherCATObjectList),
-                        typeof(SubFormDiagnosisHistory), typeof(SubFormEtherCATNetworkStatus), typeof(FormPacketTiming) },
-                        form.MdiChildren.Select(c => c.GetType()));
+                foreach (string entry in new[] { "&Monitor", "&Parameters", "&Object list", "&Diagnosis history", "&Network status", "Packet &timing" })
+                    Item(form, entry).PerformClick();
+                WaitFor(() => false, 1500);     // a few cyclic updates
+                Assert.Equal(new[] { typeof(SubFormEtherCATMonitor), typeof(SubFormEtherCATParameters), typeof(SubFormEtherCATObjectList),
+                    typeof(SubFormDiagnosisHistory), typeof(SubFormEtherCATNetworkStatus), typeof(FormPacketTiming) },
+                    form.MdiChildren.Select(c => c.GetType()));
 
-                    Assert.Contains(typeof(FormECATPDOMapping), ClosingModals(() => Item(form, "PDO &mapping").PerformClick()));
-                    Assert.Contains(typeof(FormEfwMotorDBConverter), ClosingModals(() => Item(form, "&EFW motor DB converter").PerformClick()));
-                    foreach (string entry in new[] { "&Save parameters", "&Restore default parameters", "E&xport parameters...", "&Import parameters...", "&Firmware update..." })
-                        Assert.NotEmpty(ClosingModals(() => Item(form, entry).PerformClick()));
-                });
-                Assert.Empty(errors);
-            }
+                Assert.Contains(typeof(FormECATPDOMapping), ClosingModals(() => Item(form, "PDO &mapping").PerformClick()));
+                Assert.Contains(typeof(FormEfwMotorDBConverter), ClosingModals(() => Item(form, "&EFW motor DB converter").PerformClick()));
+                foreach (string entry in new[] { "&Save parameters", "&Restore default parameters", "E&xport parameters...", "&Import parameters...", "&Firmware update..." })
+                    Assert.NotEmpty(ClosingModals(() => Item(form, entry).PerformClick()));
+            });
+            Assert.Empty(errors);
         }
 
         [Fact]
         public void MotorDBEntriesOpenTheirScreens()
         {
-            using (var form = Connect(DriveFixture.PortV2))
+            Connect(DriveFixture.PortV2);
+            var errors = CatchErrors(() =>
             {
-                var errors = CatchErrors(() =>
-                {
-                    Item(form, "Motor DB &table").PerformClick();
-                    WaitFor(() => false, 1000);
-                    Assert.IsType<SubFormMotorDBTable>(form.MdiChildren.Single());
+                Item(form, "Motor DB &table").PerformClick();
+                WaitFor(() => false, 1000);
+                Assert.IsType<SubFormMotorDBTable>(form.MdiChildren.Single());
 
-                    Assert.Contains(typeof(FormSERVO2EncRes), ClosingModals(() => Item(form, "&Encoder resolution").PerformClick()));
-                    Assert.Contains(typeof(FormCalibrationWizard), ClosingModals(() => Item(form, "Encoder &calibration").PerformClick()));
-                    foreach (string entry in new[] { "Motor DB &download...", "&Save motor DB", "Motor &info download...", "&Autotuning" })
-                        Assert.NotEmpty(ClosingModals(() => Item(form, entry).PerformClick()));
-                });
-                Assert.Empty(errors);
-            }
+                Assert.Contains(typeof(FormSERVO2EncRes), ClosingModals(() => Item(form, "&Encoder resolution").PerformClick()));
+                Assert.Contains(typeof(FormCalibrationWizard), ClosingModals(() => Item(form, "Encoder &calibration").PerformClick()));
+                foreach (string entry in new[] { "Motor DB &download...", "&Save motor DB", "Motor &info download...", "&Autotuning" })
+                    Assert.NotEmpty(ClosingModals(() => Item(form, entry).PerformClick()));
+            });
+            Assert.Empty(errors);
         }
 
         [Fact]
         public void DisconnectClosesTheDriveScreens()
         {
-            using (var form = Connect(DriveFixture.PortV2))
-            {
-                Item(form, "&Monitor").PerformClick();
-                Item(form, "Motor DB &table").PerformClick();
-                Assert.Equal(2, form.MdiChildren.Length);
+            Connect(DriveFixture.PortV2);
+            Item(form, "&Monitor").PerformClick();
+            Item(form, "Motor DB &table").PerformClick();
+            Assert.Equal(2, form.MdiChildren.Length);
 
-                Item(form, "D&isconnect").PerformClick();
-                Assert.True(WaitFor(() => form.MdiChildren.Length == 0));
-                Assert.True(Item(form, "&Connect").Enabled);
-                Assert.False(Item(form, "&Monitor").Enabled);
-                Assert.True(Item(form, "&EFW motor DB converter").Enabled);
-            }
+            Item(form, "D&isconnect").PerformClick();
+            Assert.True(WaitFor(() => form.MdiChildren.Length == 0));
+            Assert.True(Item(form, "&Connect").Enabled);
+            Assert.False(Item(form, "&Monitor").Enabled);
+            Assert.True(Item(form, "&EFW motor DB converter").Enabled);
         }
 
-        internal static FormMain Connect(string port)
+        void Connect(string port)
         {
-            var form = new FormMain();
+            form = new FormMain();
             form.Show();
             var combo = form.MainMenuStrip.Items.OfType<ToolStripComboBox>().Single();
             Assert.Contains(port, combo.Items.Cast<string>());
             Assert.False(Item(form, "&Monitor").Enabled);
             combo.SelectedItem = port;
-            Item(form, "&Connect").PerformClick();
+            Assert.Empty(EtherCAT.Ui.Answer(() => Item(form, "&Connect").PerformClick()));
             Assert.True(Item(form, "&Monitor").Enabled);
-            return form;
         }
 
         internal static ToolStripMenuItem Item(Form form, string text)

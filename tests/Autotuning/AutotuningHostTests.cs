@@ -27,6 +27,7 @@ namespace Tests.Autotuning
 
         static DevicePOS Connect(string port)
         {
+            EtherCAT.Ui.UiContext();
             Assert.Equal(CONNECT_RESULT.SUCCESS, Manager.ConnectVCP(port));
             Assert.True(MainWindowTests.WaitFor(() => Manager.Device.Objects.Loaded));
             return Manager.Device;

@@ -18,6 +18,7 @@ namespace Tests.Drive
         {
             string port = version == 2 ? DriveFixture.PortV2 : DriveFixture.PortV1;
             Assert.Contains(port, ManagerDevices.GetComPortNames());
+            EtherCAT.Ui.UiContext();
             try
             {
                 Assert.Equal(CONNECT_RESULT.SUCCESS, Manager.ConnectVCP(port));
@@ -39,6 +40,7 @@ namespace Tests.Drive
         [Fact]
         public void StatusPollFillsEtherCATMonitorFromDrive()
         {
+            EtherCAT.Ui.UiContext();
             try
             {
                 Assert.Equal(CONNECT_RESULT.SUCCESS, Manager.ConnectVCP(DriveFixture.PortV2));

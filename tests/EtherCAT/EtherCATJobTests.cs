@@ -1,5 +1,4 @@
 using System;
-using System.ComponentModel;
 using System.IO;
 using System.Linq;
 using System.Resources;
@@ -23,13 +22,23 @@ namespace Tests.EtherCAT
 
         public EtherCATDevice()
         {
-            Assert.Equal(CONNECT_RESULT.SUCCESS, ManagerDevices.Instance.ConnectVCP(DriveFixture.PortV2));
-            Device = ManagerDevices.Instance.Device;
-            Ecat = (VCPComm_EtherCAT)Device.Network;
-            Ecat.ECATObjects.AddLoadingQueueObjectList(null);
-            Ecat.ECATObjects.AddLoadingQueueObjectValue(null);
-            Assert.True(Ui.WaitFor(() => Ecat.ECATObjects.ValueLoaded && !Device.DataLoaderMng.IsBusy, 30000));
-            ManagerDevices.Instance.StartReadStatus();
+            // The device's first job ends with its constructor's BeforeReadStatus, which must run
+            // after the constructor, as on the program's UI thread.
+            Ui.UiContext();
+            try
+            {
+                Assert.Equal(CONNECT_RESULT.SUCCESS, ManagerDevices.Instance.ConnectVCP(DriveFixture.PortV2));
+                Device = ManagerDevices.Instance.Device;
+                Ecat = (VCPComm_EtherCAT)Device.Network;
+                Ecat.ECATObjects.AddLoadingQueueObjectList(null);
+                Ecat.ECATObjects.AddLoadingQueueObjectValue(null);
+                Assert.True(Ui.WaitFor(() => Ecat.ECATObjects.ValueLoaded && !Device.DataLoaderMng.IsBusy, 30000));
+                ManagerDevices.Instance.StartReadStatus();
+            }
+            finally
+            {
+                System.Threading.SynchronizationContext.SetSynchronizationContext(null);
+            }
         }
 
         public void Dispose()
@@ -74,6 +83,7 @@ namespace Tests.EtherCAT
         [Fact]
         public void ParameterFileWrittenByExportIsLoadedBackByImport()
         {
+            Ui.UiContext();
             string file = Path.GetTempFileName();
             Write(0x6081, 0, BitConverter.GetBytes(2222u));
             ecat.ECATObjects.ReloadObjectValue();
@@ -138,13 +148,11 @@ namespace Tests.EtherCAT
 
         FWUPDATE_RESULT Update(string file)
         {
+            Ui.UiContext();
             object result = null;
-            EventHandler<RunWorkerCompletedEventArgs> done = (s, e) => result = e.Result;
-            device.DataLoaderMng.WorkerCompleted += done;
             device.FirmwareFileName = file;
-            device.DataLoaderMng.AddLoadingQueue(new DataLoader(device.WorkFirmwareUpdate), null);
+            device.DataLoaderMng.AddLoadingQueue(new DataLoader((s, e) => { device.WorkFirmwareUpdate(s, e); result = e.Result; }), null);
             Assert.True(Ui.WaitFor(() => result != null, 60000));
-            device.DataLoaderMng.WorkerCompleted -= done;
             return (FWUPDATE_RESULT)result;
         }
 

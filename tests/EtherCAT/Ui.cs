@@ -13,6 +13,15 @@ namespace Tests.EtherCAT
     /// </summary>
     static class Ui
     {
+        /// <summary>
+        /// Lets the loader jobs started from here report back through this thread's window
+        /// messages, as on the program's UI thread (Mono installs this context only when a control
+        /// is made). Otherwise a job's completion runs at once on a pool thread, and xunit waits
+        /// for a job still running when the test returns, then goes on on another thread, where
+        /// the completions of later jobs are never pumped (or hangs if a form was made meanwhile).
+        /// </summary>
+        public static void UiContext() => SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
+
         public static bool WaitFor(Func<bool> done, int ms = 15000)
         {
             var end = DateTime.Now.AddMilliseconds(ms);

@@ -24,10 +24,20 @@ namespace Tests.MotorDB
 
         public MotorDBDevice()
         {
-            Assert.Equal(CONNECT_RESULT.SUCCESS, ManagerDevices.Instance.ConnectVCP(DriveFixture.PortV2));
-            Device = ManagerDevices.Instance.Device;
-            Device.Objects.AddLoadingQueueObjectInfo(null);
-            Assert.True(Ui.WaitFor(() => Device.Objects.Loaded && !Device.DataLoaderMng.IsBusy, 30000));
+            // The device's first job ends with its constructor's BeforeReadStatus, which must run
+            // after the constructor, as on the program's UI thread.
+            Ui.UiContext();
+            try
+            {
+                Assert.Equal(CONNECT_RESULT.SUCCESS, ManagerDevices.Instance.ConnectVCP(DriveFixture.PortV2));
+                Device = ManagerDevices.Instance.Device;
+                Device.Objects.AddLoadingQueueObjectInfo(null);
+                Assert.True(Ui.WaitFor(() => Device.Objects.Loaded && !Device.DataLoaderMng.IsBusy, 30000));
+            }
+            finally
+            {
+                System.Threading.SynchronizationContext.SetSynchronizationContext(null);
+            }
         }
 
         public void Dispose()
@@ -68,6 +78,7 @@ namespace Tests.MotorDB
         /// </summary>
         static string[] Run<T>(Action command, string file = null, Action<T> fill = null) where T : Form
         {
+            Ui.UiContext();
             var shown = new System.Collections.Generic.List<string>();
             bool filled = false;
             var timer = new Timer { Interval = 50 };
