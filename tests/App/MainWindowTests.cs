@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.Linq;
 using System.Threading;
 using System.Windows.Forms;
@@ -8,6 +7,7 @@ using OptionEtherCAT;
 using OptionMotorDBSERVO2;
 using ServoDrive;
 using Tests.Drive;
+using Tests.EtherCAT;
 using Xunit;
 
 namespace Tests.App
@@ -35,7 +35,7 @@ namespace Tests.App
             Assert.StartsWith("ServoDrive - ", form.Text);
             Assert.False(Item(form, "&Connect").Enabled);
             ListBox log = form.Controls.OfType<ListBox>().Single();
-            Assert.True(WaitFor(() => log.Items.Cast<string>().Any(l => l.Contains("Hello from the simulated drive"))));
+            Assert.True(Ui.WaitFor(() => log.Items.Cast<string>().Any(l => l.Contains("Hello from the simulated drive"))));
         }
 
         [Fact]
@@ -46,7 +46,7 @@ namespace Tests.App
             {
                 foreach (string entry in new[] { "&Monitor", "&Parameters", "&Object list", "&Diagnosis history", "&Network status", "Packet &timing" })
                     Item(form, entry).PerformClick();
-                WaitFor(() => false, 1500);     // a few cyclic updates
+                Ui.WaitFor(() => false, 1500);     // a few cyclic updates
                 Assert.Equal(new[] { typeof(SubFormEtherCATMonitor), typeof(SubFormEtherCATParameters), typeof(SubFormEtherCATObjectList),
                     typeof(SubFormDiagnosisHistory), typeof(SubFormEtherCATNetworkStatus), typeof(FormPacketTiming) },
                     form.MdiChildren.Select(c => c.GetType()));
@@ -66,7 +66,7 @@ namespace Tests.App
             var errors = CatchErrors(() =>
             {
                 Item(form, "Motor DB &table").PerformClick();
-                WaitFor(() => false, 1000);
+                Ui.WaitFor(() => false, 1000);
                 Assert.IsType<SubFormMotorDBTable>(form.MdiChildren.Single());
 
                 Assert.Contains(typeof(FormSERVO2EncRes), ClosingModals(() => Item(form, "&Encoder resolution").PerformClick()));
@@ -86,7 +86,7 @@ namespace Tests.App
             Assert.Equal(2, form.MdiChildren.Length);
 
             Item(form, "D&isconnect").PerformClick();
-            Assert.True(WaitFor(() => form.MdiChildren.Length == 0));
+            Assert.True(Ui.WaitFor(() => form.MdiChildren.Length == 0));
             Assert.True(Item(form, "&Connect").Enabled);
             Assert.False(Item(form, "&Monitor").Enabled);
             Assert.True(Item(form, "&EFW motor DB converter").Enabled);
@@ -100,7 +100,7 @@ namespace Tests.App
             Assert.Contains(port, combo.Items.Cast<string>());
             Assert.False(Item(form, "&Monitor").Enabled);
             combo.SelectedItem = port;
-            Assert.Empty(EtherCAT.Ui.Answer(() => Item(form, "&Connect").PerformClick()));
+            Assert.Empty(Ui.Answer(() => Item(form, "&Connect").PerformClick()));
             Assert.True(Item(form, "&Monitor").Enabled);
         }
 
@@ -150,19 +150,6 @@ namespace Tests.App
                 Application.ThreadException -= handler;
             }
             return errors;
-        }
-
-        internal static bool WaitFor(Func<bool> done, int ms = 5000)
-        {
-            var watch = Stopwatch.StartNew();
-            while (!done())
-            {
-                if (watch.ElapsedMilliseconds > ms)
-                    return false;
-                Application.DoEvents();
-                Thread.Sleep(20);
-            }
-            return true;
         }
     }
 }

@@ -29,7 +29,7 @@ namespace Tests.Autotuning
         {
             EtherCAT.Ui.UiContext();
             Assert.Equal(CONNECT_RESULT.SUCCESS, Manager.ConnectVCP(port));
-            Assert.True(MainWindowTests.WaitFor(() => Manager.Device.Objects.Loaded));
+            Assert.True(Tests.EtherCAT.Ui.WaitFor(() => Manager.Device.Objects.Loaded));
             return Manager.Device;
         }
 

@@ -22,23 +22,13 @@ namespace Tests.EtherCAT
 
         public EtherCATDevice()
         {
-            // The device's first job ends with its constructor's BeforeReadStatus, which must run
-            // after the constructor, as on the program's UI thread.
-            Ui.UiContext();
-            try
+            Device = Ui.Connect(DriveFixture.PortV2, device =>
             {
-                Assert.Equal(CONNECT_RESULT.SUCCESS, ManagerDevices.Instance.ConnectVCP(DriveFixture.PortV2));
-                Device = ManagerDevices.Instance.Device;
-                Ecat = (VCPComm_EtherCAT)Device.Network;
-                Ecat.ECATObjects.AddLoadingQueueObjectList(null);
-                Ecat.ECATObjects.AddLoadingQueueObjectValue(null);
-                Assert.True(Ui.WaitFor(() => Ecat.ECATObjects.ValueLoaded && !Device.DataLoaderMng.IsBusy, 30000));
-                ManagerDevices.Instance.StartReadStatus();
-            }
-            finally
-            {
-                System.Threading.SynchronizationContext.SetSynchronizationContext(null);
-            }
+                ((VCPComm_EtherCAT)device.Network).ECATObjects.AddLoadingQueueObjectList(null);
+                ((VCPComm_EtherCAT)device.Network).ECATObjects.AddLoadingQueueObjectValue(null);
+            }, device => ((VCPComm_EtherCAT)device.Network).ECATObjects.ValueLoaded);
+            Ecat = (VCPComm_EtherCAT)Device.Network;
+            ManagerDevices.Instance.StartReadStatus();
         }
 
         public void Dispose()

@@ -4,6 +4,8 @@ using System.Linq;
 using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
+using NetworkModule;
+using Xunit;
 
 namespace Tests.EtherCAT
 {
@@ -21,6 +23,28 @@ namespace Tests.EtherCAT
         /// the completions of later jobs are never pumped (or hangs if a form was made meanwhile).
         /// </summary>
         public static void UiContext() => SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
+
+        /// <summary>
+        /// Connects to port under the UI context (the device's first job ends with its
+        /// constructor's BeforeReadStatus, which must run after the constructor, as on the
+        /// program's UI thread), queues load and waits until loaded holds with the loader idle.
+        /// </summary>
+        public static DevicePOS Connect(string port, Action<DevicePOS> load, Func<DevicePOS, bool> loaded)
+        {
+            UiContext();
+            try
+            {
+                Assert.Equal(CONNECT_RESULT.SUCCESS, ManagerDevices.Instance.ConnectVCP(port));
+                DevicePOS device = ManagerDevices.Instance.Device;
+                load(device);
+                Assert.True(WaitFor(() => loaded(device) && !device.DataLoaderMng.IsBusy, 30000));
+                return device;
+            }
+            finally
+            {
+                SynchronizationContext.SetSynchronizationContext(null);
+            }
+        }
 
         public static bool WaitFor(Func<bool> done, int ms = 15000)
         {

@@ -24,20 +24,7 @@ namespace Tests.MotorDB
 
         public MotorDBDevice()
         {
-            // The device's first job ends with its constructor's BeforeReadStatus, which must run
-            // after the constructor, as on the program's UI thread.
-            Ui.UiContext();
-            try
-            {
-                Assert.Equal(CONNECT_RESULT.SUCCESS, ManagerDevices.Instance.ConnectVCP(DriveFixture.PortV2));
-                Device = ManagerDevices.Instance.Device;
-                Device.Objects.AddLoadingQueueObjectInfo(null);
-                Assert.True(Ui.WaitFor(() => Device.Objects.Loaded && !Device.DataLoaderMng.IsBusy, 30000));
-            }
-            finally
-            {
-                System.Threading.SynchronizationContext.SetSynchronizationContext(null);
-            }
+            Device = Ui.Connect(DriveFixture.PortV2, device => device.Objects.AddLoadingQueueObjectInfo(null), device => device.Objects.Loaded);
         }
 
         public void Dispose()
