@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
+using System.ComponentModel;
 using System.Drawing;
+using System.Linq;
 using System.Windows.Forms;
 
 using NetworkModule;
@@ -26,6 +28,8 @@ namespace ServoDrive
         {
             InitializeComponent();
             ManagerDevices.Instance.DeviceDisconnected += ManagerDevices_DeviceDisconnected;
+            DataLoadingManager.Instance.ProgressChanged += DataLoader_ProgressChanged;
+            DataLoadingManager.Instance.WorkerCompleted += DataLoader_WorkerCompleted;
             RefreshPorts();
             UpdateMenuState();
         }
@@ -119,11 +123,39 @@ namespace ServoDrive
         #region Screens
         /// <summary>
         /// Shows a screen of the connected drive as an MDI child; it is closed when the drive goes.
+        /// A screen of that kind that is already open is brought to the front instead.
         /// </summary>
-        private void ShowSubForm(Form form)
+        private void ShowSubForm<T>(Func<T> create) where T : Form
         {
+            if (ActivateChild<T>())
+                return;
+            T form = create();
             form.MdiParent = this;
             form.Show();
+        }
+
+        /// <summary>
+        /// Brings the open child of type T to the front; false when there is none.
+        /// </summary>
+        private bool ActivateChild<T>() where T : Form
+        {
+            T form = MdiChildren.OfType<T>().FirstOrDefault();
+            form?.Activate();
+            return form != null;
+        }
+
+        /// <summary>
+        /// Runs a parameter file job once StorageEtherCATObjects holds the object list and the
+        /// values read afresh from the drive, since the job works on what it holds.
+        /// </summary>
+        private static void WithDriveValues(DevicePOS device, Action<DevicePOS> job)
+        {
+            StorageEtherCATObjects objects = ((VCPComm_EtherCAT)device.Network).ECATObjects;
+            objects.AddLoadingQueueObjectList(() =>
+            {
+                objects.ReloadObjectValue();
+                objects.AddLoadingQueueObjectValue(() => job(device));
+            });
         }
 
         private void ShowDialogForm(Form form)
@@ -142,6 +174,32 @@ namespace ServoDrive
                 if (m_Device != null)
                     job(m_Device);
             };
+        }
+        #endregion
+
+        #region Loading progress
+        // Raised by the loader jobs' workers; a job queued off the UI thread reports on its own.
+        private void DataLoader_ProgressChanged(object sender, ProgressChangedEventArgs e)
+        {
+            if (InvokeRequired)
+            {
+                BeginInvoke(new Action(() => DataLoader_ProgressChanged(sender, e)));
+                return;
+            }
+            statusLoading.Text = e.UserState as string;
+            progressLoading.Value = e.ProgressPercentage;
+            progressLoading.Visible = true;
+        }
+
+        private void DataLoader_WorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
+        {
+            if (InvokeRequired)
+            {
+                BeginInvoke(new Action(() => DataLoader_WorkerCompleted(sender, e)));
+                return;
+            }
+            statusLoading.Text = "";
+            progressLoading.Visible = false;
         }
         #endregion
 
@@ -177,6 +235,8 @@ namespace ServoDrive
         {
             timerUpdate.Stop();
             ManagerDevices.Instance.DeviceDisconnected -= ManagerDevices_DeviceDisconnected;
+            DataLoadingManager.Instance.ProgressChanged -= DataLoader_ProgressChanged;
+            DataLoadingManager.Instance.WorkerCompleted -= DataLoader_WorkerCompleted;
             ManagerDevices.Instance.Close();
         }
 
@@ -187,6 +247,9 @@ namespace ServoDrive
         private ToolStripMenuItem menuConnect;
         private ToolStripMenuItem menuWindow;
         private ListBox listBoxLog;
+        private StatusStrip statusStrip;
+        private ToolStripStatusLabel statusLoading;
+        private ToolStripProgressBar progressLoading;
         private Splitter splitterLog;
         private Timer timerUpdate;
         private System.ComponentModel.IContainer components;
@@ -225,6 +288,9 @@ namespace ServoDrive
             components = new System.ComponentModel.Container();
             menuStrip = new MenuStrip();
             listBoxLog = new ListBox();
+            statusStrip = new StatusStrip();
+            statusLoading = new ToolStripStatusLabel();
+            progressLoading = new ToolStripProgressBar();
             splitterLog = new Splitter();
             timerUpdate = new Timer(components);
             SuspendLayout();
@@ -241,18 +307,18 @@ namespace ServoDrive
             // Every screen casts device.Network to VCPComm_EtherCAT.
             Func<DevicePOS, bool> ethercat = device => device.Network is VCPComm_EtherCAT;
             ToolStripMenuItem menuEtherCAT = AddMenu("&EtherCAT");
-            AddDeviceItem(menuEtherCAT, "&Monitor", device => ShowSubForm(new SubFormEtherCATMonitor(device)), ethercat);
-            AddDeviceItem(menuEtherCAT, "&Parameters", device => ShowSubForm(new SubFormEtherCATParameters(device)), ethercat);
+            AddDeviceItem(menuEtherCAT, "&Monitor", device => ShowSubForm(() => new SubFormEtherCATMonitor(device)), ethercat);
+            AddDeviceItem(menuEtherCAT, "&Parameters", device => ShowSubForm(() => new SubFormEtherCATParameters(device)), ethercat);
             AddDeviceItem(menuEtherCAT, "&Save parameters", SubFormEtherCATParameters.ParamSave, ethercat);
             AddDeviceItem(menuEtherCAT, "&Restore default parameters", SubFormEtherCATParameters.ParamSetToDefault, ethercat);
-            AddDeviceItem(menuEtherCAT, "E&xport parameters...", SubFormEtherCATParameters.ParamExport, ethercat);
-            AddDeviceItem(menuEtherCAT, "&Import parameters...", SubFormEtherCATParameters.ParamImport, ethercat);
+            AddDeviceItem(menuEtherCAT, "E&xport parameters...", device => WithDriveValues(device, SubFormEtherCATParameters.ParamExport), ethercat);
+            AddDeviceItem(menuEtherCAT, "&Import parameters...", device => WithDriveValues(device, SubFormEtherCATParameters.ParamImport), ethercat);
             menuEtherCAT.DropDownItems.Add(new ToolStripSeparator());
-            AddDeviceItem(menuEtherCAT, "&Object list", device => ShowSubForm(new SubFormEtherCATObjectList(device)), ethercat);
-            AddDeviceItem(menuEtherCAT, "&Diagnosis history", device => ShowSubForm(new SubFormDiagnosisHistory(device)), ethercat);
-            AddDeviceItem(menuEtherCAT, "&Network status", device => ShowSubForm(new SubFormEtherCATNetworkStatus(device)), ethercat);
+            AddDeviceItem(menuEtherCAT, "&Object list", device => ShowSubForm(() => new SubFormEtherCATObjectList(device)), ethercat);
+            AddDeviceItem(menuEtherCAT, "&Diagnosis history", device => ShowSubForm(() => new SubFormDiagnosisHistory(device)), ethercat);
+            AddDeviceItem(menuEtherCAT, "&Network status", device => ShowSubForm(() => new SubFormEtherCATNetworkStatus(device)), ethercat);
             AddDeviceItem(menuEtherCAT, "PDO &mapping", device => ShowDialogForm(new FormECATPDOMapping(device)), ethercat);
-            AddDeviceItem(menuEtherCAT, "Packet &timing", device => ShowSubForm(new FormPacketTiming(device)), ethercat);
+            AddDeviceItem(menuEtherCAT, "Packet &timing", device => ShowSubForm(() => new FormPacketTiming(device)), ethercat);
             menuEtherCAT.DropDownItems.Add(new ToolStripSeparator());
             AddDeviceItem(menuEtherCAT, "&Firmware update...", SubFormEtherCATParameters.FirmwareUpdate);
             AddItem(menuEtherCAT, "&EFW motor DB converter", (s, e) => ShowDialogForm(new FormEfwMotorDBConverter()));
@@ -260,7 +326,7 @@ namespace ServoDrive
             // The motor DB jobs need a model with the MotorDB feature.
             Func<DevicePOS, bool> motordb = device => device.MotorDB != null;
             ToolStripMenuItem menuMotorDB = AddMenu("&Motor DB");
-            AddDeviceItem(menuMotorDB, "Motor DB &table", device => ShowSubForm(new SubFormMotorDBTable(device)), motordb);
+            AddDeviceItem(menuMotorDB, "Motor DB &table", device => ShowSubForm(() => new SubFormMotorDBTable(device)), motordb);
             AddDeviceItem(menuMotorDB, "Motor DB &download...", SubFormMotorDBTable.MotorDBDownload, motordb);
             AddDeviceItem(menuMotorDB, "&Save motor DB", SubFormMotorDBTable.SaveMotorDB, motordb);
             menuMotorDB.DropDownItems.Add(new ToolStripSeparator());
@@ -269,7 +335,11 @@ namespace ServoDrive
             AddDeviceItem(menuMotorDB, "Motor &info download...", SubFormMotorDBTable.MotorInfoDownload, motordb);
 
             ToolStripMenuItem menuTools = AddMenu("&Tools");
-            AddDeviceItem(menuTools, "&Autotuning", device => FormAutotuning.Open(device, this));
+            AddDeviceItem(menuTools, "&Autotuning", device =>
+            {
+                if (!ActivateChild<FormAutotuning>())
+                    FormAutotuning.Open(device, this);
+            });
 
             menuWindow = AddMenu("&Window");
             menuStrip.MdiWindowListItem = menuWindow;
@@ -280,6 +350,12 @@ namespace ServoDrive
             listBoxLog.Font = new Font(FontFamily.GenericMonospace, 9F);
             splitterLog.Dock = DockStyle.Bottom;
 
+            // Without a text or a visible bar the strip would shrink to nothing under Mono.
+            statusStrip.AutoSize = false;
+            progressLoading.Visible = false;
+            statusStrip.Items.Add(statusLoading);
+            statusStrip.Items.Add(progressLoading);
+
             timerUpdate.Interval = 200;
             timerUpdate.Tick += timerUpdate_Tick;
             timerUpdate.Start();
@@ -287,6 +363,7 @@ namespace ServoDrive
             ClientSize = new Size(1024, 720);
             Controls.Add(splitterLog);
             Controls.Add(listBoxLog);
+            Controls.Add(statusStrip);
             Controls.Add(menuStrip);
             IsMdiContainer = true;
             MainMenuStrip = menuStrip;
