@@ -28,10 +28,6 @@ namespace NetworkModule
 		/// </summary>
 		public enum ESM_STATUS
 		{
-			INIT = ECM_INIT,
-			PREOP = ECM_PREOP,
-			BOOT = ECM_BOOT,
-			SAFEOP = ECM_SAFEOP,
 			OP = ECM_OP,
 		}
 
