@@ -45,11 +45,10 @@ namespace USB_VCP
     }
 
     /// <summary>
-    /// Standard motion objects that V1 writes by number. The first commit holds no value for
-    /// CLEAR_ERROR_HISTORY; this one is the number that the simulated drive serves (README).
+    /// Standard motion objects that V1 writes by number.
     /// </summary>
     public enum E_STANDARD_OBJECT : ushort
     {
-        CLEAR_ERROR_HISTORY = 0x00F0,
+        CLEAR_ERROR_HISTORY = 0x00F0,      // no number in the first commit; 0xF0 is the one the simulated drive serves
     }
 }
