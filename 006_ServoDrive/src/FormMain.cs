@@ -185,7 +185,6 @@ namespace ServoDrive
         private ToolStripMenuItem menuDevice;
         private ToolStripComboBox comboPort;
         private ToolStripMenuItem menuConnect;
-        private ToolStripMenuItem menuWindow;
         private ListBox listBoxLog;
         private Splitter splitterLog;
         private Timer timerUpdate;
@@ -270,9 +269,6 @@ namespace ServoDrive
 
             ToolStripMenuItem menuTools = AddMenu("&Tools");
             AddDeviceItem(menuTools, "&Autotuning", device => FormAutotuning.Open(device, this));
-
-            menuWindow = AddMenu("&Window");
-            menuStrip.MdiWindowListItem = menuWindow;
 
             listBoxLog.Dock = DockStyle.Bottom;
             listBoxLog.Height = 140;
