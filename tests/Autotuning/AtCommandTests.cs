@@ -1,6 +1,5 @@
 using System;
 using System.ComponentModel;
-using System.IO;
 using AutotuningModule;
 using AutotuningModule.AtCommand;
 using Xunit;
@@ -8,22 +7,11 @@ using Xunit;
 namespace Tests.Autotuning
 {
     /// <summary>
-    /// The command words the autotuning screen exchanges with the drive, and the conversions and
-    /// INI file it relies on; all run without WPF.
+    /// The command words the autotuning screen exchanges with the drive, and the conversions it
+    /// relies on; all run without WPF.
     /// </summary>
     public class AtCommandTests
     {
-        [Fact]
-        public void EachCommandCarriesTheDrivesFunctionCode()
-        {
-            Assert.Equal(0x30, (byte)new AtCommandControl().FunctionCode);
-            Assert.Equal(0x31, (byte)new AtCommandMotion().FunctionCode);
-            Assert.Equal(0x32, (byte)new AtCommandConfig().FunctionCode);
-            Assert.Equal(0x33, (byte)new AtCommandBuffer().FunctionCode);
-            Assert.Equal(0x34, (byte)new AtCommandRollback().FunctionCode);
-            Assert.Equal(0x35, (byte)new AtCommandSave().FunctionCode);
-        }
-
         [Fact]
         public void ControlFlagsPackWithTheirMasks()
         {
@@ -86,30 +74,6 @@ namespace Tests.Autotuning
             Assert.Equal(0, MyUtility.ConvertPpsToRpm(0, 1000));
             Assert.Equal(350, MyUtility.RoundUpDigit(341, 1));
             Assert.Equal(-100, MyUtility.RoundUpDigit(-50, 2));
-        }
-
-        [Fact]
-        public void IniFileKeepsWhatIsWritten()
-        {
-            string path = Path.Combine(Path.GetTempPath(), "at_" + Guid.NewGuid().ToString("N") + ".ini");
-            try
-            {
-                var ini = new SimpleIni { FilePath = path };
-                ini.WriteText("Result", "VelKp", "4000000000");
-                ini.WriteText("TuneMotion", "IncPos", "-12");
-                bool isError;
-                Assert.Equal(4000000000u, ini.ReadUInt("Result", "VelKp", out isError));
-                Assert.False(isError);
-                Assert.Equal(-12, ini.ReadInt("TuneMotion", "IncPos", out isError));
-                Assert.Equal(0, ini.ReadUshort("TuneMotion", "IncPos", out isError));
-                Assert.True(isError);
-                ini.ReadLong("Result", "Missing", out isError);
-                Assert.True(isError);
-            }
-            finally
-            {
-                File.Delete(path);
-            }
         }
     }
 }

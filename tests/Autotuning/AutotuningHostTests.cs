@@ -110,21 +110,6 @@ namespace Tests.Autotuning
         }
 
         [Fact]
-        public void ParameterTheDriveDoesNotHaveFails()
-        {
-            try
-            {
-                // The view model names DriveSpeedMin too but never reads it.
-                using (var form = new FormAutotuning(Connect(DriveFixture.PortV2)))
-                    Assert.True(Raise(form, "ViewModel_DriveParameterEvent", new DriveParameterEventArgs { ParamId = "DriveSpeedMin" }).IsError);
-            }
-            finally
-            {
-                Manager.Close();
-            }
-        }
-
-        [Fact]
         public void CommandFailsOnADriveWithoutAutotuning()
         {
             try

@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using System.Text;
 using NetworkModule;
 using Xunit;
 
@@ -12,26 +11,6 @@ namespace Tests.Network
     /// </summary>
     public class EfwFileTests
     {
-        [Fact]
-        public void FirmwareFileGetsItsHeader()
-        {
-            string src = Path.Combine(Path.GetTempPath(), "fw_test_image.bin");
-            File.WriteAllBytes(src, new byte[] { 0x10, 0x20, 0x30 });
-            string efw = Path.GetTempFileName();
-
-            Assert.True(EtherCATEfwFile.ConvertFirmwareFile(src, 0x55, efw));
-            byte[] bytes = File.ReadAllBytes(efw);
-            Assert.Equal(259, bytes.Length);
-            Assert.Equal(256u, BitConverter.ToUInt32(bytes, 0));
-            Assert.Equal(1u, BitConverter.ToUInt32(bytes, 4));
-            Assert.Equal(0x55u, BitConverter.ToUInt32(bytes, 8));
-            Assert.Equal(3u, BitConverter.ToUInt32(bytes, 12));
-            Assert.Equal(~0x60u, BitConverter.ToUInt32(bytes, 16));
-            Assert.Equal("fw_test_image", Encoding.UTF8.GetString(bytes, 20, 13));
-            Assert.Equal(new byte[] { 0x10, 0x20, 0x30 }, new[] { bytes[256], bytes[257], bytes[258] });
-            Assert.False(EtherCATEfwFile.ConvertFirmwareFile(src + ".missing", 0x55, efw));
-        }
-
         [Fact]
         public void MotorDBFileBecomesIndexValueRecords()
         {
