@@ -56,7 +56,7 @@ namespace Tests.EtherCAT
         IVCPComm_EtherCAT Comm => (IVCPComm_EtherCAT)device.Comm;
         byte[] Read(ushort index, byte sub) { Assert.True(Comm.Command_ECAT_ReadObjectBuffer(index, sub, out byte[] data, out ushort _)); return data; }
         void Write(ushort index, byte sub, byte[] data) { Assert.True(Comm.Command_ECAT_WriteObjectBuffer(index, sub, data, (ushort)data.Length, out ushort res)); Assert.Equal(0, res); }
-        static string Msg(string name) => Res.GetString(name);
+        internal static string Msg(string name) => Res.GetString(name);
 
         [Fact]
         public void RestoreAndStoreCommandsTellTheDriveAnswer()
@@ -124,16 +124,6 @@ namespace Tests.EtherCAT
             Assert.Equal(34, (sbyte)Read(0x6098, 0)[0]);
             form.Close();
             Write(0x6098, 0, new byte[] { 35 });
-        }
-
-        [Fact]
-        public void DiagnosisHistoryIsReadFromTheEventHistoryArea()
-        {
-            var map = DiagHistoryMapAnalyzer.LoadDiagHistory(device);
-            Assert.Equal(new ushort[] { 0x0001, 0x0002, 0x8001, 0xFF23 }, map.DiagMessages.Select(m => m.Msg));
-            Assert.Equal(new byte[] { 0, 0, 1, 2 }, map.DiagMessages.Select(m => m.Type));
-            Assert.Equal(3725UL * 1000000000, map.DiagMessages[2].Time);
-            Assert.Null(DiagHistoryMapAnalyzer.DiagHeader.GetDiagHeader(new byte[32]));
         }
 
         FWUPDATE_RESULT Update(string file)

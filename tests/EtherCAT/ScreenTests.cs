@@ -7,6 +7,7 @@ using DevExpress.XtraTreeList;
 using NetworkModule;
 using OptionEtherCAT;
 using Tests.Drive;
+using USB_VCP;
 using Xunit;
 
 namespace Tests.EtherCAT
@@ -45,9 +46,10 @@ namespace Tests.EtherCAT
         [Fact]
         public void MonitorShowsStateSyncModeAndRelatedObjects()
         {
+            Assert.True(((IVCPComm_EtherCAT)device.Comm).Command_ECAT_WriteObjectBuffer(0x607A, 0, BitConverter.GetBytes(1234), 4, out ushort _));
             Open(new SubFormEtherCATMonitor(device), f => Text(f, "labelStateMachineValue") == "Operational"
                 && Text(f, "labelSync") == "DC Sync" && Text(f, "labelModeOfOpValue") == "8"
-                && Text(f, "labelReleateObject1") == "Position actual value");
+                && Text(f, "labelReleateObject1") == "Position actual value" && Text(f, "textReleateObject0") == "1234");
         }
 
         [Fact]
@@ -69,6 +71,7 @@ namespace Tests.EtherCAT
         {
             var form = new SubFormDiagnosisHistory(device);
             Open(form, f => List(f, "listViewDiagnosis").Items.Count == 4 && List(f, "listViewDiagnosis").Items[0].SubItems[2].Text == "(0xFF23)");
+            Assert.Equal("01:02:05 after power-on", List(form, "listViewDiagnosis").Items[1].SubItems[1].Text);
             Ui.Call(typeof(SubFormDiagnosisHistory), form, "menuitemDiagHistoryShowInfo_Click", null, EventArgs.Empty);
             Assert.Equal(2, List(form, "listViewDiagnosis").Items.Count);
         }
@@ -102,15 +105,18 @@ namespace Tests.EtherCAT
         public void ConverterWritesTheMotorDBEfwFile()
         {
             string src = Path.Combine(Path.GetTempPath(), "x_123456_M12_ABC_34S_A_V2.txt");
-            File.WriteAllText(src, "MAD1\nMDA100\n[END]\n");
+            File.WriteAllText(src, "MAD1\nMDA100\nMAD35\nMDA7\nMAD40\nMDA-1\n[END]\n");
             var form = new FormEfwMotorDBConverter();
             form.Show();
             Ui.Get<TextBox>(form, "textBoxSrcFilePath").Text = src;
             Ui.Call(typeof(FormEfwMotorDBConverter), form, "CheckConvertable");
-            File.Delete(Path.Combine(Path.GetTempPath(), "ECATFW__123456_M12_ABC_34S_A_V2.efw"));
+            string efw = Path.Combine(Path.GetTempPath(), "ECATFW__123456_M12_ABC_34S_A_V2.efw");
+            File.Delete(efw);
             var shown = Ui.Answer(() => Ui.Get<Button>(form, "buttonConvert").PerformClick());
-            Assert.Single(shown);
-            Assert.True(File.Exists(Path.Combine(Path.GetTempPath(), "ECATFW__123456_M12_ABC_34S_A_V2.efw")));
+            Assert.Equal(EtherCATJobTests.Msg("MESSAGE_EFWCONVERT_CONVERT_SUCCESS"), Assert.Single(shown));
+            // after the 256-byte header, the index and value of each MDA line whose index is kept (35 is not)
+            byte[] bytes = File.ReadAllBytes(efw);
+            Assert.Equal(new[] { 1, 100, 40, -1 }, Enumerable.Range(0, (bytes.Length - 256) / 4).Select(i => BitConverter.ToInt32(bytes, 256 + 4 * i)));
             form.Close();
         }
     }

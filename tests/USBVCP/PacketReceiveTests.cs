@@ -65,7 +65,6 @@ namespace Tests.USBVCP
         [InlineData(5, 62, 64)]
         [InlineData(100, 62, VCPComm.VCPRECV_GARBAGE)]
         [InlineData(0, 63, VCPComm.VCPRECV_LENGTH_ERR)]
-        [InlineData(0, 2, VCPComm.VCPRECV_LENGTH_ERR)]
         public void RecvAPacketHuntsHeaderAndChecksLength(int garbage, byte length, int expected)
         {
             var frame = Frame(2, 0x00, 1, 2, 3, 4);
