@@ -14,8 +14,8 @@ namespace Tests.App
 {
     /// <summary>
     /// The main window against the simulated drive: connect, drive log, screens, disconnect.
-    /// Menu entries are clicked as a user would (PerformClick); modal dialogs that a click opens
-    /// are closed again by a timer, and exceptions from event handlers are collected.
+    /// Menu entries are clicked as a user would (PerformClick); the modal windows that a click
+    /// opens are answered (Ui.Answer), and exceptions from event handlers are collected.
     /// </summary>
     [Collection(DriveCollection.Name)]
     public class MainWindowTests : IDisposable
@@ -51,10 +51,10 @@ namespace Tests.App
                     typeof(SubFormDiagnosisHistory), typeof(SubFormEtherCATNetworkStatus), typeof(FormPacketTiming) },
                     form.MdiChildren.Select(c => c.GetType()));
 
-                Assert.Contains(typeof(FormECATPDOMapping), ClosingModals(() => Item(form, "PDO &mapping").PerformClick()));
-                Assert.Contains(typeof(FormEfwMotorDBConverter), ClosingModals(() => Item(form, "&EFW motor DB converter").PerformClick()));
+                Assert.Contains(nameof(FormECATPDOMapping), Ui.Answer(() => Item(form, "PDO &mapping").PerformClick()));
+                Assert.Contains(nameof(FormEfwMotorDBConverter), Ui.Answer(() => Item(form, "&EFW motor DB converter").PerformClick()));
                 foreach (string entry in new[] { "&Save parameters", "&Restore default parameters", "E&xport parameters...", "&Import parameters...", "&Firmware update..." })
-                    Assert.NotEmpty(ClosingModals(() => Item(form, entry).PerformClick()));
+                    Assert.NotEmpty(Ui.Answer(() => Item(form, entry).PerformClick()));
             });
             Assert.Empty(errors);
         }
@@ -69,10 +69,10 @@ namespace Tests.App
                 Ui.WaitFor(() => false, 1000);
                 Assert.IsType<SubFormMotorDBTable>(form.MdiChildren.Single());
 
-                Assert.Contains(typeof(FormSERVO2EncRes), ClosingModals(() => Item(form, "&Encoder resolution").PerformClick()));
-                Assert.Contains(typeof(FormCalibrationWizard), ClosingModals(() => Item(form, "Encoder &calibration").PerformClick()));
+                Assert.Contains(nameof(FormSERVO2EncRes), Ui.Answer(() => Item(form, "&Encoder resolution").PerformClick()));
+                Assert.Contains(nameof(FormCalibrationWizard), Ui.Answer(() => Item(form, "Encoder &calibration").PerformClick()));
                 foreach (string entry in new[] { "Motor DB &download...", "&Save motor DB", "Motor &info download...", "&Autotuning" })
-                    Assert.NotEmpty(ClosingModals(() => Item(form, entry).PerformClick()));
+                    Assert.NotEmpty(Ui.Answer(() => Item(form, entry).PerformClick()));
             });
             Assert.Empty(errors);
         }
@@ -109,28 +109,6 @@ namespace Tests.App
             return form.MainMenuStrip.Items.OfType<ToolStripMenuItem>()
                 .SelectMany(m => m.DropDownItems.OfType<ToolStripMenuItem>())
                 .Single(i => i.Text == text);
-        }
-
-        /// <summary>
-        /// Runs click and closes every modal window that it opens; returns their types.
-        /// </summary>
-        internal static List<Type> ClosingModals(Action click)
-        {
-            var shown = new List<Type>();
-            using (var timer = new System.Windows.Forms.Timer { Interval = 300 })
-            {
-                timer.Tick += (s, e) =>
-                {
-                    foreach (Form modal in Application.OpenForms.Cast<Form>().Where(f => f.Modal).ToList())
-                    {
-                        shown.Add(modal.GetType());
-                        modal.Close();
-                    }
-                };
-                timer.Start();
-                click();
-            }
-            return shown;
         }
 
         /// <summary>

@@ -6,6 +6,7 @@ using NetworkModule;
 using ServoDrive;
 using Tests.App;
 using Tests.Drive;
+using Tests.EtherCAT;
 using Xunit;
 
 namespace Tests.Autotuning
@@ -25,13 +26,8 @@ namespace Tests.Autotuning
             return e;
         }
 
-        static DevicePOS Connect(string port)
-        {
-            EtherCAT.Ui.UiContext();
-            Assert.Equal(CONNECT_RESULT.SUCCESS, Manager.ConnectVCP(port));
-            Assert.True(Tests.EtherCAT.Ui.WaitFor(() => Manager.Device.Objects.Loaded));
-            return Manager.Device;
-        }
+        /// <summary>Connects to port as the main window does (the device queues its object list itself).</summary>
+        static DevicePOS Connect(string port) => Ui.Connect(port, device => { }, device => device.Objects.Loaded);
 
         [Fact]
         public void TuningRunGoesThroughTheHostToTheDrive()

@@ -11,7 +11,7 @@ namespace Tests.EtherCAT
 {
     /// <summary>
     /// Test helpers for the option's forms under Mono: pumping, private members, and answering
-    /// the message boxes a command shows.
+    /// the modal windows a command shows.
     /// </summary>
     static class Ui
     {
@@ -58,24 +58,53 @@ namespace Tests.EtherCAT
             return true;
         }
 
-        /// <summary>Runs action and answers every message box it opens with Yes; returns their texts.</summary>
-        public static List<string> Answer(Action action)
+        /// <summary>
+        /// Runs action under the UI context, then lets the loader jobs it started end, and answers
+        /// each modal window shown meanwhile: a message box with Yes, a file dialog with file (or
+        /// Cancel without one), any other window with fill (or closes it). Returns the message
+        /// boxes' texts and the other windows' type names (a file dialog's: OpenFileDialog or
+        /// SaveFileDialog) in the order they were shown.
+        /// </summary>
+        public static List<string> Answer(Action action, string file = null, Action<Form> fill = null)
         {
+            UiContext();
             var shown = new List<string>();
+            var answered = new HashSet<Form>();
             var timer = new System.Windows.Forms.Timer { Interval = 50 };
             timer.Tick += (s, e) =>
             {
-                foreach (Form box in Application.OpenForms.Cast<Form>().Where(f => f.GetType().Name == "MessageBoxForm").ToArray())
+                foreach (Form window in Application.OpenForms.Cast<Form>().Where(f => f.Modal && f.Visible && answered.Add(f)).ToArray())
                 {
-                    shown.Add((string)box.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(box));
-                    box.DialogResult = DialogResult.Yes;
+                    if (window.GetType().Name == "MessageBoxForm")
+                    {
+                        shown.Add(Get<string>(window, "msgbox_text"));
+                        window.DialogResult = DialogResult.Yes;
+                        continue;
+                    }
+                    var dialog = window.GetType().GetField("owner", BindingFlags.NonPublic | BindingFlags.Instance)?.GetValue(window) as FileDialog;
+                    shown.Add((dialog?.GetType() ?? window.GetType()).Name);
+                    if (dialog != null && file != null)
+                    {
+                        ((ComboBox)DialogField("fileNameComboBox").GetValue(dialog)).Text = file;
+                        ((Button)DialogField("openSaveButton").GetValue(dialog)).PerformClick();
+                    }
+                    else if (dialog == null && fill != null)
+                        fill(window);
+                    else
+                        window.Close();
                 }
             };
             timer.Start();
-            try { action(); }
+            try
+            {
+                action();
+                WaitFor(() => !DataLoadingManager.Instance.IsBusy);
+            }
             finally { timer.Dispose(); }
             return shown;
         }
+
+        static FieldInfo DialogField(string name) => typeof(FileDialog).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance);
 
         public static T Get<T>(object owner, string field) =>
             (T)owner.GetType().GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(owner);

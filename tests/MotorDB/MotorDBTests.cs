@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Resources;
 using System.Windows.Forms;
 using DevExpress.XtraTreeList;
@@ -50,7 +49,7 @@ namespace Tests.MotorDB
             device = fixture.Device;
         }
 
-        static string Msg(string name) => Res.GetString(name);
+        internal static string Msg(string name) => Res.GetString(name);
         StorageMotorDB Table => ((VCPComm_MotorDB)device.MotorDB).MotorDB;
 
         int DriveParam(ushort address)
@@ -59,54 +58,13 @@ namespace Tests.MotorDB
             return value;
         }
 
-        /// <summary>
-        /// Runs a command: answers its file dialog with file, lets fill work on the first form of
-        /// type T it opens, and answers its message boxes with OK; returns the boxes' texts.
-        /// </summary>
-        static string[] Run<T>(Action command, string file = null, Action<T> fill = null) where T : Form
-        {
-            Ui.UiContext();
-            var shown = new System.Collections.Generic.List<string>();
-            bool filled = false;
-            var timer = new Timer { Interval = 50 };
-            timer.Tick += (s, e) =>
-            {
-                foreach (Form f in Application.OpenForms.Cast<Form>().ToArray())
-                {
-                    var owner = f.GetType().GetField("owner", BindingFlags.NonPublic | BindingFlags.Instance)?.GetValue(f) as FileDialog;
-                    if (owner != null)
-                    {
-                        ((ComboBox)DialogField("fileNameComboBox").GetValue(owner)).Text = file;
-                        ((Button)DialogField("openSaveButton").GetValue(owner)).PerformClick();
-                    }
-                    else if (f.GetType().Name == "MessageBoxForm")
-                    {
-                        shown.Add(Ui.Get<string>(f, "msgbox_text"));
-                        f.DialogResult = DialogResult.OK;
-                    }
-                    else if (f is T form && fill != null && !filled && f.Visible)
-                    {
-                        filled = true;
-                        fill(form);
-                    }
-                }
-            };
-            timer.Start();
-            try { command(); }
-            finally { timer.Dispose(); }
-            Ui.WaitFor(() => !DataLoadingManager.Instance.IsBusy);
-            return shown.ToArray();
-        }
-
-        static FieldInfo DialogField(string name) => typeof(FileDialog).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance);
-
         [Theory]
         [InlineData("MotorDB_json.mdb2", 2800)]
         [InlineData("MotorDB_text.mdb2", 1900)]
         public void DownloadedFileValuesShowInTheTable(string file, int ratedCurrent)
         {
-            var shown = Run<Form>(() => SubFormMotorDBTable.MotorDBDownload(device), Path.Combine(Examples, file));
-            Assert.Equal(new[] { Msg("MESSAGE_MOTORDB_DOWNLOAD_DONE") }, shown);
+            var shown = Ui.Answer(() => SubFormMotorDBTable.MotorDBDownload(device), Path.Combine(Examples, file));
+            Assert.Equal(new[] { nameof(OpenFileDialog), Msg("MESSAGE_MOTORDB_DOWNLOAD_DONE") }, shown);
             Assert.Equal(ratedCurrent, DriveParam(49));
             Assert.True(Ui.WaitFor(() => Table.Loaded));
             Assert.Equal(ratedCurrent.ToString(), Table.GetItem(49).ToString());
@@ -128,8 +86,8 @@ namespace Tests.MotorDB
             try
             {
                 File.WriteAllText(file, "not a motor file\nat all\n");
-                Assert.Equal(new[] { Msg("MESSAGE_MOTORDB_WRONGFILE") }, Run<Form>(() => SubFormMotorDBTable.MotorDBDownload(device), file));
-                Assert.Equal(new[] { Msg("MESSAGE_MOTORINFO_WRONGFILE") }, Run<Form>(() => SubFormMotorDBTable.MotorInfoDownload(device), file));
+                Assert.Equal(new[] { nameof(OpenFileDialog), Msg("MESSAGE_MOTORDB_WRONGFILE") }, Ui.Answer(() => SubFormMotorDBTable.MotorDBDownload(device), file));
+                Assert.Equal(new[] { nameof(OpenFileDialog), Msg("MESSAGE_MOTORINFO_WRONGFILE") }, Ui.Answer(() => SubFormMotorDBTable.MotorInfoDownload(device), file));
             }
             finally
             {
@@ -140,22 +98,22 @@ namespace Tests.MotorDB
         [Fact]
         public void MotorInfoDownloadWritesTheFileAndSavesIt()
         {
-            var shown = Run<Form>(() => SubFormMotorDBTable.MotorInfoDownload(device), Path.Combine(Examples, "MotorInfo.minfo"));
-            Assert.Equal(new[] { Msg("MESSAGE_MOTORINFO_DOWNLOAD_DONE") }, shown);
+            var shown = Ui.Answer(() => SubFormMotorDBTable.MotorInfoDownload(device), Path.Combine(Examples, "MotorInfo.minfo"));
+            Assert.Equal(new[] { nameof(OpenFileDialog), Msg("MESSAGE_MOTORINFO_DOWNLOAD_DONE") }, shown);
             Assert.Equal(12, DriveParam(48));
         }
 
         [Fact]
         public void SaveMotorDBReportsTheDriveAnswer()
         {
-            Assert.Equal(new[] { Msg("MESSAGE_MOTORDB_SAVE_DONE") }, Run<Form>(() => SubFormMotorDBTable.SaveMotorDB(device)));
+            Assert.Equal(new[] { Msg("MESSAGE_MOTORDB_SAVE_DONE") }, Ui.Answer(() => SubFormMotorDBTable.SaveMotorDB(device)));
 
             // the drive refuses to verify an unknown mechanism type
             int mech = DriveParam(1000);
             Assert.True(device.Comm.CmdEx_MotorDBWriteParam(1000, 7));
             try
             {
-                Assert.Equal(new[] { Msg("MESSAGE_MOTORDB_CMDFAIL") }, Run<Form>(() => SubFormMotorDBTable.SaveMotorDB(device)));
+                Assert.Equal(new[] { Msg("MESSAGE_MOTORDB_CMDFAIL") }, Ui.Answer(() => SubFormMotorDBTable.SaveMotorDB(device)));
             }
             finally
             {
@@ -177,7 +135,7 @@ namespace Tests.MotorDB
                 Assert.Contains(tree.Nodes, n => ((MotorDBItem)n.Tag).Reserved);
 
                 TreeListNode row = tree.Nodes.First(n => ((MotorDBItem)n.Tag).Address == 50);
-                Run<FormEditor>(() => Ui.Call(typeof(SubFormMotorDBTable), form, "EditMotorDBParameter", row), fill: editor =>
+                Ui.Answer(() => Ui.Call(typeof(SubFormMotorDBTable), form, "EditMotorDBParameter", row), fill: editor =>
                 {
                     Ui.Get<TextBox>(editor, "textBoxValue").Text = "3456";
                     Ui.Get<Button>(editor, "buttonOK").PerformClick();
@@ -195,7 +153,7 @@ namespace Tests.MotorDB
         [Fact]
         public void EncoderResolutionFormWritesTheDrive()
         {
-            Run<FormSERVO2EncRes>(() => SubFormMotorDBTable.MotorDBEncRes(device), fill: form =>
+            Ui.Answer(() => SubFormMotorDBTable.MotorDBEncRes(device), fill: form =>
             {
                 Ui.Get<RadioButton>(form, "radioButtonMotorType1").Checked = true;
                 Ui.Get<TextBox>(form, "textBoxPitchSize").Text = "10000";
@@ -212,7 +170,7 @@ namespace Tests.MotorDB
             var wizard = new FormCalibrationWizard(device);
             wizard.Show();
             var next = Ui.Get<Button>(wizard, "buttonNext");
-            Assert.Empty(Run<Form>(() =>
+            Assert.Empty(Ui.Answer(() =>
             {
                 next.PerformClick();
                 next.PerformClick();
