@@ -8,6 +8,7 @@ using OptionMotorDBSERVO2;
 using ServoDrive;
 using Tests.Drive;
 using Tests.EtherCAT;
+using Tests.MotorDB;
 using Xunit;
 
 namespace Tests.App
@@ -51,10 +52,15 @@ namespace Tests.App
                     typeof(SubFormDiagnosisHistory), typeof(SubFormEtherCATNetworkStatus), typeof(FormPacketTiming) },
                     form.MdiChildren.Select(c => c.GetType()));
 
-                Assert.Contains(nameof(FormECATPDOMapping), Ui.Answer(() => Item(form, "PDO &mapping").PerformClick()));
-                Assert.Contains(nameof(FormEfwMotorDBConverter), Ui.Answer(() => Item(form, "&EFW motor DB converter").PerformClick()));
-                foreach (string entry in new[] { "&Save parameters", "&Restore default parameters", "E&xport parameters...", "&Import parameters...", "&Firmware update..." })
-                    Assert.NotEmpty(Ui.Answer(() => Item(form, entry).PerformClick()));
+                foreach (var (entry, shows) in new[] {
+                    ("PDO &mapping", new[] { nameof(FormECATPDOMapping) }),
+                    ("&EFW motor DB converter", new[] { nameof(FormEfwMotorDBConverter) }),
+                    ("&Save parameters", new[] { EtherCATJobTests.Msg("MESSAGE_ECATOBJ_SAVE"), EtherCATJobTests.Msg("MESSAGE_ECATOBJ_SAVE_DONE") }),
+                    ("&Restore default parameters", new[] { EtherCATJobTests.Msg("MESSAGE_ECATOBJ_DEFAULT"), EtherCATJobTests.Msg("MESSAGE_ECATOBJ_DEFAULT_DONE") }),
+                    ("E&xport parameters...", new[] { nameof(SaveFileDialog) }),
+                    ("&Import parameters...", new[] { nameof(OpenFileDialog) }),
+                    ("&Firmware update...", new[] { nameof(OpenFileDialog) }) })
+                    Assert.Equal(shows, Ui.Answer(() => Item(form, entry).PerformClick()));
             });
             Assert.Empty(errors);
         }
@@ -69,10 +75,16 @@ namespace Tests.App
                 Ui.WaitFor(() => false, 1000);
                 Assert.IsType<SubFormMotorDBTable>(form.MdiChildren.Single());
 
-                Assert.Contains(nameof(FormSERVO2EncRes), Ui.Answer(() => Item(form, "&Encoder resolution").PerformClick()));
-                Assert.Contains(nameof(FormCalibrationWizard), Ui.Answer(() => Item(form, "Encoder &calibration").PerformClick()));
-                foreach (string entry in new[] { "Motor DB &download...", "&Save motor DB", "Motor &info download...", "&Autotuning" })
-                    Assert.NotEmpty(Ui.Answer(() => Item(form, entry).PerformClick()));
+                foreach (var (entry, shows) in new[] {
+                    ("&Encoder resolution", new[] { nameof(FormSERVO2EncRes) }),
+                    ("Encoder &calibration", new[] { nameof(FormCalibrationWizard) }),
+                    ("Motor DB &download...", new[] { nameof(OpenFileDialog) }),
+                    ("&Save motor DB", new[] { MotorDBTests.Msg("MESSAGE_MOTORDB_SAVE_DONE") }),
+                    ("Motor &info download...", new[] { nameof(OpenFileDialog) }) })
+                    Assert.Equal(shows, Ui.Answer(() => Item(form, entry).PerformClick()));
+                // Mono has no WPF (the message goes on with the missing assembly's name)
+                Assert.StartsWith("Autotuning needs WPF (PresentationFramework), which this runtime does not provide.\n",
+                    Assert.Single(Ui.Answer(() => Item(form, "&Autotuning").PerformClick())));
             });
             Assert.Empty(errors);
         }
