@@ -7,7 +7,6 @@ using DevExpress.XtraTreeList;
 using NetworkModule;
 using OptionEtherCAT;
 using Tests.Drive;
-using USB_VCP;
 using Xunit;
 
 namespace Tests.EtherCAT
@@ -46,7 +45,7 @@ namespace Tests.EtherCAT
         [Fact]
         public void MonitorShowsStateSyncModeAndRelatedObjects()
         {
-            Assert.True(((IVCPComm_EtherCAT)device.Comm).Command_ECAT_WriteObjectBuffer(0x607A, 0, BitConverter.GetBytes(1234), 4, out ushort _));
+            Assert.True(device.Comm.Command_ECAT_WriteObjectBuffer(0x607A, 0, BitConverter.GetBytes(1234), 4, out ushort _));
             Open(new SubFormEtherCATMonitor(device), f => Text(f, "labelStateMachineValue") == "Operational"
                 && Text(f, "labelSync") == "DC Sync" && Text(f, "labelModeOfOpValue") == "8"
                 && Text(f, "labelReleateObject1") == "Position actual value" && Text(f, "textReleateObject0") == "1234");
