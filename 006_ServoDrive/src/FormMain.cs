@@ -245,7 +245,6 @@ namespace ServoDrive
         private ToolStripMenuItem menuDevice;
         private ToolStripComboBox comboPort;
         private ToolStripMenuItem menuConnect;
-        private ToolStripMenuItem menuWindow;
         private ListBox listBoxLog;
         private StatusStrip statusStrip;
         private ToolStripStatusLabel statusLoading;
@@ -340,9 +339,6 @@ namespace ServoDrive
                 if (!ActivateChild<FormAutotuning>())
                     FormAutotuning.Open(device, this);
             });
-
-            menuWindow = AddMenu("&Window");
-            menuStrip.MdiWindowListItem = menuWindow;
 
             listBoxLog.Dock = DockStyle.Bottom;
             listBoxLog.Height = 140;

@@ -8,14 +8,15 @@ using OptionMotorDBSERVO2;
 using ServoDrive;
 using Tests.Drive;
 using Tests.EtherCAT;
+using Tests.MotorDB;
 using Xunit;
 
 namespace Tests.App
 {
     /// <summary>
     /// The main window against the simulated drive: connect, drive log, screens, disconnect.
-    /// Menu entries are clicked as a user would (PerformClick); modal dialogs that a click opens
-    /// are closed again by a timer, and exceptions from event handlers are collected.
+    /// Menu entries are clicked as a user would (PerformClick); the modal windows that a click
+    /// opens are answered (Ui.Answer), and exceptions from event handlers are collected.
     /// </summary>
     [Collection(DriveCollection.Name)]
     public class MainWindowTests : IDisposable
@@ -51,10 +52,15 @@ namespace Tests.App
                     typeof(SubFormDiagnosisHistory), typeof(SubFormEtherCATNetworkStatus), typeof(FormPacketTiming) },
                     form.MdiChildren.Select(c => c.GetType()));
 
-                Assert.Contains(typeof(FormECATPDOMapping), ClosingModals(() => Item(form, "PDO &mapping").PerformClick()));
-                Assert.Contains(typeof(FormEfwMotorDBConverter), ClosingModals(() => Item(form, "&EFW motor DB converter").PerformClick()));
-                foreach (string entry in new[] { "&Save parameters", "&Restore default parameters", "E&xport parameters...", "&Import parameters...", "&Firmware update..." })
-                    Assert.NotEmpty(ClosingModals(() => Item(form, entry).PerformClick()));
+                foreach (var (entry, shows) in new[] {
+                    ("PDO &mapping", new[] { nameof(FormECATPDOMapping) }),
+                    ("&EFW motor DB converter", new[] { nameof(FormEfwMotorDBConverter) }),
+                    ("&Save parameters", new[] { EtherCATJobTests.Msg("MESSAGE_ECATOBJ_SAVE"), EtherCATJobTests.Msg("MESSAGE_ECATOBJ_SAVE_DONE") }),
+                    ("&Restore default parameters", new[] { EtherCATJobTests.Msg("MESSAGE_ECATOBJ_DEFAULT"), EtherCATJobTests.Msg("MESSAGE_ECATOBJ_DEFAULT_DONE") }),
+                    ("E&xport parameters...", new[] { nameof(SaveFileDialog) }),
+                    ("&Import parameters...", new[] { nameof(OpenFileDialog) }),
+                    ("&Firmware update...", new[] { nameof(OpenFileDialog) }) })
+                    Assert.Equal(shows, Ui.Answer(() => Item(form, entry).PerformClick()));
             });
             Assert.Empty(errors);
         }
@@ -69,10 +75,16 @@ namespace Tests.App
                 Ui.WaitFor(() => false, 1000);
                 Assert.IsType<SubFormMotorDBTable>(form.MdiChildren.Single());
 
-                Assert.Contains(typeof(FormSERVO2EncRes), ClosingModals(() => Item(form, "&Encoder resolution").PerformClick()));
-                Assert.Contains(typeof(FormCalibrationWizard), ClosingModals(() => Item(form, "Encoder &calibration").PerformClick()));
-                foreach (string entry in new[] { "Motor DB &download...", "&Save motor DB", "Motor &info download...", "&Autotuning" })
-                    Assert.NotEmpty(ClosingModals(() => Item(form, entry).PerformClick()));
+                foreach (var (entry, shows) in new[] {
+                    ("&Encoder resolution", new[] { nameof(FormSERVO2EncRes) }),
+                    ("Encoder &calibration", new[] { nameof(FormCalibrationWizard) }),
+                    ("Motor DB &download...", new[] { nameof(OpenFileDialog) }),
+                    ("&Save motor DB", new[] { MotorDBTests.Msg("MESSAGE_MOTORDB_SAVE_DONE") }),
+                    ("Motor &info download...", new[] { nameof(OpenFileDialog) }) })
+                    Assert.Equal(shows, Ui.Answer(() => Item(form, entry).PerformClick()));
+                // Mono has no WPF (the message goes on with the missing assembly's name)
+                Assert.StartsWith("Autotuning needs WPF (PresentationFramework), which this runtime does not provide.\n",
+                    Assert.Single(Ui.Answer(() => Item(form, "&Autotuning").PerformClick())));
             });
             Assert.Empty(errors);
         }
@@ -109,28 +121,6 @@ namespace Tests.App
             return form.MainMenuStrip.Items.OfType<ToolStripMenuItem>()
                 .SelectMany(m => m.DropDownItems.OfType<ToolStripMenuItem>())
                 .Single(i => i.Text == text);
-        }
-
-        /// <summary>
-        /// Runs click and closes every modal window that it opens; returns their types.
-        /// </summary>
-        internal static List<Type> ClosingModals(Action click)
-        {
-            var shown = new List<Type>();
-            using (var timer = new System.Windows.Forms.Timer { Interval = 300 })
-            {
-                timer.Tick += (s, e) =>
-                {
-                    foreach (Form modal in Application.OpenForms.Cast<Form>().Where(f => f.Modal).ToList())
-                    {
-                        shown.Add(modal.GetType());
-                        modal.Close();
-                    }
-                };
-                timer.Start();
-                click();
-            }
-            return shown;
         }
 
         /// <summary>
