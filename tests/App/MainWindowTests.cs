@@ -1,8 +1,11 @@
 using System;
 using System.Collections.Generic;
+using System.ComponentModel;
+using System.IO;
 using System.Linq;
 using System.Threading;
 using System.Windows.Forms;
+using NetworkModule;
 using OptionEtherCAT;
 using OptionMotorDBSERVO2;
 using ServoDrive;
@@ -87,6 +90,67 @@ namespace Tests.App
                     Assert.Single(Ui.Answer(() => Item(form, "&Autotuning").PerformClick())));
             });
             Assert.Empty(errors);
+        }
+
+        [Fact]
+        public void ParameterFilesHoldWhatTheDriveHolds()
+        {
+            Connect(DriveFixture.PortV2);
+            string file = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".ini");
+            string DriveValue() { Assert.True(ManagerDevices.Instance.Device.Comm.Command_ECAT_ReadObjectBuffer(0x6081, 0, out byte[] data, out ushort _)); return BitConverter.ToUInt32(data, 0).ToString(); }
+            string[] Export()
+            {
+                File.Delete(file);
+                Assert.Equal(new[] { nameof(SaveFileDialog), EtherCATJobTests.Msg("MESSAGE_SAVEPARAMFILE_DONE") },
+                    Ui.Answer(() => Item(form, "E&xport parameters...").PerformClick(), file));
+                return File.ReadAllLines(file);
+            }
+
+            // right after Connect, and after the drive's values changed behind the screens' backs
+            string[] exported = Export();
+            Assert.Contains("Model=SIMDRIVE-SERVO", exported);
+            Assert.Contains("Version=01.02.00", exported);
+            Assert.Contains("0x608100=" + DriveValue(), exported);
+            File.WriteAllLines(file, exported.Select(l => l == "0x608100=" + DriveValue() ? "0x608100=25000" : l));
+            Assert.Equal(new[] { nameof(OpenFileDialog), EtherCATJobTests.Msg("MESSAGE_LOADPARAMFILE_DONE") },
+                Ui.Answer(() => Item(form, "&Import parameters...").PerformClick(), file));
+            Assert.Equal("25000", DriveValue());
+            Ui.Answer(() => Item(form, "&Restore default parameters").PerformClick());
+            Assert.Contains("0x608100=" + DriveValue(), Export());
+            Assert.NotEqual("25000", DriveValue());
+        }
+
+        [Fact]
+        public void ASecondClickShowsTheScreenAlreadyOpen()
+        {
+            Connect(DriveFixture.PortV2);
+            foreach (string entry in new[] { "&Monitor", "&Network status", "&Monitor" })
+                Item(form, entry).PerformClick();
+            Assert.Equal(new[] { typeof(SubFormEtherCATMonitor), typeof(SubFormEtherCATNetworkStatus) }, form.MdiChildren.Select(c => c.GetType()));
+            Assert.IsType<SubFormEtherCATMonitor>(form.ActiveMdiChild);
+        }
+
+        [Fact]
+        public void FirmwareUpdateShowsItsProgress()
+        {
+            Connect(DriveFixture.PortV2);
+            var strip = form.Controls.OfType<StatusStrip>().Single();
+            var progress = (ToolStripProgressBar)strip.Items[1];
+            // what the strip shows each time the job reports (the main window's handler runs first)
+            var seen = new List<(string, int)>();
+            EventHandler<ProgressChangedEventArgs> record = (s, e) => seen.Add((strip.Items[0].Text, progress.Value));
+            DataLoadingManager.Instance.ProgressChanged += record;
+            try
+            {
+                Assert.Equal(new[] { nameof(OpenFileDialog), EtherCATJobTests.Msg("MESSAGE_FWUPDATE_SUCCESS_REBOOT") },
+                    Ui.Answer(() => Item(form, "&Firmware update...").PerformClick(), EtherCATJobTests.Example));
+            }
+            finally { DataLoadingManager.Instance.ProgressChanged -= record; }
+            Assert.All(seen, p => Assert.Equal("Writing...", p.Item1));
+            Assert.Equal(seen.Select(p => p.Item2).OrderBy(v => v), seen.Select(p => p.Item2));
+            Assert.True(seen.Count > 1 && seen.Last().Item2 == 100);
+            Assert.Equal("", strip.Items[0].Text);
+            Assert.False(progress.Visible);
         }
 
         [Fact]
