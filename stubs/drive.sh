@@ -41,7 +41,7 @@ start() {
 }
 
 stop_one() {
-	local name pid port d i
+	local name pid port i
 	name=$1
 	[ -f "$RUN/$name.pid" ] || return 0
 	pid=$(cat "$RUN/$name.pid")
@@ -51,9 +51,6 @@ stop_one() {
 	port=$(cat "$RUN/$name.port" 2>/dev/null || echo "/dev/$name")
 	[ -L "$port" ] && rm -f "$port"
 	rm -rf "$USBKEY/sim_$(echo "$name" | tr A-Z a-z)"
-	# remove the registry key path again where start made it and nothing else is left in it
-	d="$USBKEY"
-	while [ "$d" != "$REG" ] && rmdir "$d" 2>/dev/null; do d=$(dirname "$d"); done
 	rm -f "$RUN/$name.pid" "$RUN/$name.port" "$RUN/$name.log"
 	rmdir "$RUN" 2>/dev/null || true
 }
