@@ -307,18 +307,6 @@ int GetPrivateProfileStringW(const uint16_t *section, const uint16_t *key, const
 	return n;
 }
 
-int GetPrivateProfileSectionW(const uint16_t *section, uint16_t *ret, int size, const uint16_t *path)
-{
-	char *s = to_utf8(section), *p = to_utf8(path);
-	char *buf = malloc((size > 0 ? size : 1) * 4 + 2);
-	int n = profile_section(s, buf, (size > 0 ? size : 1) * 4 + 2, p);
-	n = to_utf16(buf, n, ret, size);
-	if (n + 1 < size)
-		ret[n + 1] = 0;
-	free(s); free(p); free(buf);
-	return n;
-}
-
 int WritePrivateProfileStringW(const uint16_t *section, const uint16_t *key, const uint16_t *val, const uint16_t *path)
 {
 	char *s = to_utf8(section), *k = to_utf8(key), *v = to_utf8(val), *p = to_utf8(path);

@@ -1,8 +1,9 @@
 """Simulated drive, autotuning area (stand-in for the drive's autotuning firmware): the drive
 commands 48-53 (0x30-0x35) that the autotuning screen (002_AutotuningModule) sends through
-Command_Autotuning over V2's 0x41, answered from the drive's own tuning state; the servo on/off
-and alarm reset commands it sends on OBJ_COMMAND; and the two read-only parameters it reads by
-name, PULSEPERREVOLUTION (object 48) and DriveSpeedMax (object 49).
+Command_Autotuning over V2's 0x41, answered from the drive's own tuning state, and the two
+read-only parameters it reads by name, PULSEPERREVOLUTION (object 48) and DriveSpeedMax (object
+49). The servo on/off and alarm reset commands it sends on OBJ_COMMAND are served by motordb.py's
+axis, which keeps the servo-on bit of OBJ_STATUS that a run needs.
 
 Bit layouts are those of 002's AtCommand classes:
   0x30 control  Data2 low half AE, JS, AS, TS (bits 0-3), AH (4-5), AR (6); the high half masks
@@ -27,9 +28,8 @@ import math
 
 from basic import MotionObject, RO
 
-OBJ_COMMAND, OBJ_STATUS, OBJ_ERR_CODE = 1, 2, 4
+OBJ_STATUS = 2
 OBJ_PULSEPERREVOLUTION, OBJ_DRIVESPEEDMAX = 48, 49
-CMD_TORQUE_DISABLE, CMD_TORQUE_ENABLE, CMD_ALARM_RESET = 36, 37, 38
 STATUS_ALARM, STATUS_TORQUE_EN = 1 << 0, 1 << 8
 
 IDLE, BUSY, HOLD, ERROR = 0, 1, 2, 3
@@ -61,13 +61,6 @@ def register(drive):
 	drive.state["autotuning"] = Tuning()
 	drive.objects[OBJ_PULSEPERREVOLUTION] = MotionObject(OBJ_PULSEPERREVOLUTION, RO, 1, 0x7FFFFFFF, PPR)
 	drive.objects[OBJ_DRIVESPEEDMAX] = MotionObject(OBJ_DRIVESPEEDMAX, RO, 1, 0xFFFF, SPEED_MAX)
-	previous = drive.obj_hooks.get(OBJ_COMMAND)
-
-	def command_hook(drive, obj):
-		if previous:
-			previous(drive, obj)
-		servo_command(drive, obj.value)
-	drive.obj_hooks[OBJ_COMMAND] = command_hook
 	for code, handler in ((0x30, at_control), (0x31, at_motion), (0x32, at_config),
 			(0x33, at_buffer), (0x34, at_rollback), (0x35, at_save)):
 		drive.on_drvcmd(code, handler)
@@ -78,17 +71,6 @@ def at(drive):
 
 
 # --- servo, alarm ----------------------------------------------------------------------------
-
-def servo_command(drive, command):
-	status = drive.objects[OBJ_STATUS]
-	if command == CMD_TORQUE_ENABLE and not status.value & STATUS_ALARM:
-		status.value |= STATUS_TORQUE_EN
-	elif command == CMD_TORQUE_DISABLE:
-		status.value &= ~STATUS_TORQUE_EN
-	elif command == CMD_ALARM_RESET:
-		status.value &= ~STATUS_ALARM
-		drive.objects[OBJ_ERR_CODE].value = 0
-
 
 def servo_on(drive):
 	return bool(drive.objects[OBJ_STATUS].value & STATUS_TORQUE_EN)

@@ -155,7 +155,6 @@ def register(drive):
 	drive.esc = esc_registers()
 	drive.device_info = dict(DEVICE_INFO)
 	drive.features = {v: set(f) for v, f in FEATURES.items()}
-	drive.loglevel = 0
 	drive.obj_hooks = {}	# motion object id -> fn(drive, obj) after a write
 	drive.ecat_hooks = {}	# (index, sub) -> fn(drive, index, sub) after a write
 
@@ -180,11 +179,6 @@ def hello(drive, f):
 def current_time(drive, f):
 	t = time.monotonic() - drive.start
 	return struct.pack("<II", int(t * 1000) & 0xFFFFFFFF, int(t))
-
-
-def log_level(drive, f):
-	drive.loglevel = u32(f, 4)
-	return None
 
 
 def periodic_log(drive):
@@ -245,13 +239,6 @@ def obj_write(drive, f):
 
 def obj_write_noreply(drive, f):
 	write_object(drive, u16(f, 4), i32(f, 6))
-	return None
-
-
-def obj_reset(drive, f):
-	o = drive.objects.get(u16(f, 4))
-	if o is not None:
-		o.value = o.default
 	return None
 
 
@@ -340,27 +327,21 @@ def esc_read(drive, f):
 	return struct.pack("<HB", offset, length) + bytes(drive.esc[offset:offset + length])
 
 
-def esc_write(drive, f):
-	offset, length = u16(f, 4), min(u8(f, 6), 56)
-	drive.esc[offset:offset + length] = f[7:7 + length]
-	return struct.pack("<HB", offset, length)
-
-
 def drive_command(drive, f):
 	return drive.drive_command(f)
 
 
 V1 = {
-	0x01: nok, 0x02: hello, 0x03: current_time, 0x04: log_level, 0x05: network_type, 0x06: feature,
-	0x11: obj_read, 0x12: obj_write_noreply, 0x13: obj_reset, 0x14: obj_write, 0x21: obj_info,
+	0x01: nok, 0x02: hello, 0x03: current_time, 0x05: network_type, 0x06: feature,
+	0x11: obj_read, 0x12: obj_write_noreply, 0x14: obj_write, 0x21: obj_info,
 	0x30: watch, 0x50: drive_command,
 	0x91: ecat_next_info, 0x92: ecat_desc, 0x94: ecat_read, 0x95: ecat_write, 0x96: ecat_watch,
-	0x97: esc_read, 0x98: esc_write,
+	0x97: esc_read,
 }
 V2 = {
-	0x00: nok, 0x01: device_info, 0x02: feature, 0x11: log_level, 0x12: current_time, 0x13: hello,
+	0x00: nok, 0x01: device_info, 0x02: feature, 0x12: current_time, 0x13: hello,
 	0x40: drive_command, 0x41: drive_command,
-	0x50: obj_info, 0x51: obj_read, 0x52: obj_write, 0x53: obj_reset, 0x5F: watch,
+	0x50: obj_info, 0x51: obj_read, 0x52: obj_write, 0x5F: watch,
 	0xB1: ecat_next_info, 0xB2: ecat_desc, 0xB3: ecat_read, 0xB4: ecat_write, 0xB5: ecat_watch,
-	0xB6: esc_read, 0xB7: esc_write,
+	0xB6: esc_read,
 }

@@ -1,10 +1,12 @@
-"""Simulated drive, motor DB area: motor DB parameters (DrvCmd 1-6 over V1 0x50 / V2 0x40),
-encoder resolution (8), calibration (15), save motor info (42), the motor DB ROM of V2 (0x37),
-and the axis that moves when told through OBJ_COMMAND (see simdrive.py for the hook).
+"""Simulated drive, motor DB area: motor DB parameters (DrvCmd 1, 2, 4-6 over V1 0x50 / V2
+0x40), encoder resolution (8), calibration (15), save motor info (42), the motor DB ROM of V2
+(0x37), and the axis that moves when told through OBJ_COMMAND (see simdrive.py for the hook).
 
 Parameters are one table address -> value that reads back what was written; the save commands
 copy it to the drive's saved store. The axis moves OBJ_CUR_POS toward its goal at OBJ_MOVE_SPD
-while the servo is on and keeps the servo-on, in-position and moving bits of OBJ_STATUS. A
+while the servo is on and keeps the servo-on, in-position and moving bits of OBJ_STATUS. Servo on
+(refused while the alarm bit is set), servo off and alarm reset (which also clears OBJ_ERR_CODE)
+are served here for both senders, the calibration wizard and the autotuning screen. A
 calibration that travelled between its start (SetCalibration 3) and EndCalibration leaves the
 feedback step size (parameter 56, micrometres per pulse x 65535) given by the encoder parameters:
 mechanism type 1000, pitch 1001 (micrometres), resolution 55 (cycles per pitch).
@@ -20,8 +22,8 @@ DEFAULTS = {ENCRES: 10000, FB_STEPSIZE: 0, MECHTYPE: 1, PITCHSIZE: 10000}
 
 # motion objects (shared IDs) and OBJ_COMMAND codes (StorageObjectsList.OBJ_COMMAND_CMD_*, and
 # NetworkModule.MOTORDBCMD / CommandValue for the two calibration codes)
-OBJ_COMMAND, OBJ_STATUS, OBJ_CUR_POS, OBJ_TARGET_POS, OBJ_MOVE_SPD, OBJ_POS_ACCR, OBJ_POS_DECR = 1, 2, 16, 17, 19, 20, 21
-SLOWSTOP, QUICKSTOP, TORQUE_DISABLE, TORQUE_ENABLE, ALARM_RESET, CLEAR_POSITION = 0x22, 0x23, 0x24, 0x25, 0x26, 0x27
+OBJ_COMMAND, OBJ_STATUS, OBJ_ERR_CODE, OBJ_CUR_POS, OBJ_TARGET_POS, OBJ_MOVE_SPD, OBJ_POS_ACCR, OBJ_POS_DECR = 1, 2, 4, 16, 17, 19, 20, 21
+SLOWSTOP, TORQUE_DISABLE, TORQUE_ENABLE, ALARM_RESET = 0x22, 0x24, 0x25, 0x26
 ENCODER_TRACKING_OFF, END_CALIBRATION = 0x28, 0x29
 POS_ABS, POS_INC = 0x101, 0x102
 # OBJ_STATUS bits: alarm, torque enabled, in position, moving
@@ -42,20 +44,14 @@ def register(drive):
 		"rom": [], "rom_log": None, "rom_ready": 0.0,
 		"servo": False, "goal": None, "pos": 0.0, "last": time.monotonic(),
 	}
-	for code, fn in ((1, write_param), (2, read_param), (3, verify), (4, verify), (5, save), (6, save),
+	for code, fn in ((1, write_param), (2, read_param), (4, verify), (5, save), (6, save),
 			(8, enc_resolution), (15, calibration), (42, save_motor_info)):
 		drive.on_drvcmd(code, fn)
 	drive.on(2, 0x37, motordb_rom)
 	# OBJ_POS_ACCR / OBJ_POS_DECR are rates (pulse/s^2): the calibration writes speed * 1000 / ms
 	for oid in (OBJ_POS_ACCR, OBJ_POS_DECR):
 		drive.objects[oid].max = max(drive.objects[oid].max, 0x7FFFFFFF)
-	previous = drive.obj_hooks.get(OBJ_COMMAND)
-
-	def command_hook(drive, obj):
-		command(drive, obj)
-		if previous:
-			previous(drive, obj)
-	drive.obj_hooks[OBJ_COMMAND] = command_hook
+	drive.obj_hooks[OBJ_COMMAND] = command
 	drive.every(TICK, motion)
 
 
@@ -184,12 +180,11 @@ def command(drive, obj):
 		s["servo"] = True
 	elif code == TORQUE_DISABLE:
 		s["servo"], s["goal"] = False, None
-	elif code in (SLOWSTOP, QUICKSTOP):
+	elif code == SLOWSTOP:
 		s["goal"] = None
 	elif code == ALARM_RESET:
 		o[OBJ_STATUS].value &= ~ST_ALARM
-	elif code == CLEAR_POSITION and s["goal"] is None:
-		s["pos"] = 0.0
+		o[OBJ_ERR_CODE].value = 0
 	elif code == ENCODER_TRACKING_OFF:
 		s["tracking"] = False
 	elif code == END_CALIBRATION:
