@@ -4,20 +4,14 @@ namespace DevExpress.Xpf.Charts
 {
     public enum CrosshairSnapMode
     {
-        NearestArgument,
-        NearestValue
     }
 
     public enum CrosshairContentShowMode
     {
-        Default,
-        Legend,
-        Label
     }
 
     public enum CrosshairLinesMode
     {
-        Auto,
         Free
     }
 }

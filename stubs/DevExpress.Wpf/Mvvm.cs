@@ -15,7 +15,12 @@ namespace DevExpress.Mvvm
         UserCanceled,
         TimedOut,
         ApplicationHidden,
-        Dropped
+        Dropped,
+        None,
+        Yes,
+        No,
+        OK,
+        Cancel
     }
 
     public interface INotification

@@ -55,44 +55,36 @@ namespace DevExpress.Mvvm.UI
 
     public enum NotificationScreen
     {
-        Primary,
-        ApplicationWindow
     }
 
     public enum NotificationPosition
     {
-        BottomRight,
-        TopRight
     }
 
     public enum PredefinedSound
     {
-        Notification_Default,
-        NoSound
     }
 
     /// <summary>
     /// Shows custom notifications at the bottom right of the primary screen's work area. The
     /// notification window binds to the view model's Text, Background, Width and Height; a click
-    /// ends it as Activated, the duration as TimedOut.
+    /// ends it as Activated, else it ends after six seconds as TimedOut.
     /// </summary>
     public class NotificationService : Behavior, INotificationService
     {
-        public TimeSpan CustomNotificationDuration { get; set; } = TimeSpan.FromSeconds(6);
+        static readonly TimeSpan Duration = TimeSpan.FromSeconds(6);
 
         public INotification CreateCustomNotification(object viewModel)
         {
-            return new CustomNotification(this, viewModel);
+            return new CustomNotification(viewModel);
         }
 
         class CustomNotification : INotification
         {
-            readonly NotificationService _service;
             readonly object _viewModel;
 
-            public CustomNotification(NotificationService service, object viewModel)
+            public CustomNotification(object viewModel)
             {
-                _service = service;
                 _viewModel = viewModel;
             }
 
@@ -115,7 +107,7 @@ namespace DevExpress.Mvvm.UI
                 };
                 window.SetBinding(FrameworkElement.WidthProperty, new Binding("Width"));
                 window.SetBinding(FrameworkElement.HeightProperty, new Binding("Height"));
-                var timer = new DispatcherTimer { Interval = _service.CustomNotificationDuration };
+                var timer = new DispatcherTimer { Interval = Duration };
                 Action<NotificationResult> finish = r =>
                 {
                     timer.Stop();

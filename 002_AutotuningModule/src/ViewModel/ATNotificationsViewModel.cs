@@ -66,15 +66,15 @@ namespace AutotuningModule.ViewModel
             {
                 switch (task.Result)
                 {
-                    case NotificationResult.Activated:
+                    case NotificationResult.None:
                         break;
-                    case NotificationResult.UserCanceled:
+                    case NotificationResult.Yes:
                         break;
-                    case NotificationResult.TimedOut:
+                    case NotificationResult.No:
                         break;
-                    case NotificationResult.ApplicationHidden:
+                    case NotificationResult.OK:
                         break;
-                    case NotificationResult.Dropped:
+                    case NotificationResult.Cancel:
                         break;
                     default:
                         break;
