@@ -47,6 +47,8 @@ namespace OptionEtherCAT
                     }
                     break;
             }
+
+            this.comboBoxNewValue.SelectedIndexChanged += comboBoxNewValue_TextUpdate;
         }
         #endregion
 
