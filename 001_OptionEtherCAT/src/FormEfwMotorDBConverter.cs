@@ -28,6 +28,7 @@ namespace OptionEtherCAT
                 string filepath = ofile.FileName;
                 this.textBoxSrcFilePath.Text = filepath;
             }
+            ofile.Dispose();
 
             CheckConvertable();
         }
