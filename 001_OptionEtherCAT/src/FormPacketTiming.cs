@@ -311,7 +311,7 @@ namespace OptionEtherCAT
 
             m_lineMin.AxisValue = Int32.MaxValue;
             m_lineMax.AxisValue = Int32.MinValue;
-            m_lineMin.Visible = m_lineMax.Visible = true;
+            m_lineMin.Visible = m_lineMax.Visible = m_bShowMinMax && m_bRunningThread;
 
             toolStripStatusLabelMinValue.Text = string.Empty;
             toolStripStatusLabelMaxValue.Text = string.Empty;
