@@ -254,10 +254,11 @@ namespace OptionEtherCAT
 
         private void InitializeComponent()
         {
+            components = new Container();
             ComponentResourceManager resources = new ComponentResourceManager(typeof(SubFormDiagnosisHistory));
             menuitemDiagHistoryShowInfo = new ToolStripMenuItem();
             listViewDiagnosis = new ListView();
-            contextMenuStripDiagHistory = new ContextMenuStrip();
+            contextMenuStripDiagHistory = new ContextMenuStrip(components);
             menuitemDiagHistoryRefresh = new ToolStripMenuItem();
             toolStripMenuItem1 = new ToolStripSeparator();
             menuitemDiagHistoryShow = new ToolStripMenuItem();
