@@ -203,6 +203,10 @@ namespace OptionEtherCAT
                         }
                     }
                 }
+                // Repaint the rows so the names just filled in are shown, if the screen is still open.
+                if (this.IsDisposed) { return; }
+                if (this.InvokeRequired) { this.BeginInvoke(new Action(() => ChangeModeofOperation(m_EtherCAT.CurrentECATModeOP))); }
+                else { ChangeModeofOperation(m_EtherCAT.CurrentECATModeOP); }
             }
         }
         private void UpdateECATStateMachine(byte alstatus)
@@ -296,6 +300,8 @@ namespace OptionEtherCAT
         }
         private void ChangeModeofOperation(ECATModeOP modeTarget)
         {
+            // The next cycle re-applies the enabled state of the rows for the new objects.
+            this.ecat_state_machine_backup = 0xFF;
             // Hide every row first, so rows from a mode with more objects do not stay visible.
             foreach (var pic in this.picRelatedObjects) { pic.Visible = false; }
             foreach (var lbl in this.labelRelatedObjects) { lbl.Visible = false; }
