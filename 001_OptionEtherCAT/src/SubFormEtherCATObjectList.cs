@@ -120,14 +120,14 @@ namespace OptionEtherCAT
 					ushort actualSize;
 					// If the device is offline or the read fails, the cells are redrawn from the
 					// cached buffer.
-					if (m_TargetDevice.IsConnected() && ((IVCPComm_EtherCAT)m_EtherCAT.Comm).Command_ECAT_ReadObjectBuffer(ecatObject.ID, ecatObject.SubIndex, out buffer, out actualSize))
+					if (m_TargetDevice.IsConnected() && ((IVCPComm_EtherCAT)m_EtherCAT.Comm).Command_ECAT_ReadObjectBuffer(ecatObject.ID, ecatObject.SubIndex, out buffer, out actualSize) && actualSize == 0)
 					{
 						ecatObject.buffer = buffer;
 					}
 					node.SetValue(Resources.KEYWORD_ECATOBJ_VALUE, ecatObject.ToString());
 					// Entries with sub-objects keep an empty hex cell, matching how the tree was
 					// built.
-					if (!node.HasChildren)
+					if (node.ParentNode != null || !(ecatObject is EtherCATObjectInfo) || !((EtherCATObjectInfo)ecatObject).HasSubObjects)
 					{
 						node.SetValue(Resources.KEYWORD_ECATOBJ_HEXVALUE, ecatObject.ToHexString());
 					}
@@ -262,9 +262,10 @@ namespace OptionEtherCAT
 
 		private void InitializeComponent()
 		{
+			components = new Container();
 			ComponentResourceManager resources = new ComponentResourceManager(typeof(SubFormEtherCATObjectList));
 			treeListEtherCATObjects = new TreeList();
-			contextMenuStripECATObjectList = new ContextMenuStrip();
+			contextMenuStripECATObjectList = new ContextMenuStrip(components);
 			menuitemECATObjectListRefresh = new ToolStripMenuItem();
 			((ISupportInitialize)treeListEtherCATObjects).BeginInit();
 			contextMenuStripECATObjectList.SuspendLayout();
