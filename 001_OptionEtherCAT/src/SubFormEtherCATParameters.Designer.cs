@@ -28,10 +28,11 @@ namespace OptionEtherCAT
 		/// </summary>
 		private void InitializeComponent()
 		{
+			this.components = new System.ComponentModel.Container();
 			System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(SubFormEtherCATParameters));
 			this.toolStripMenuItem1 = new System.Windows.Forms.ToolStripSeparator();
 			this.listViewECATSaveObject = new System.Windows.Forms.ListView();
-			this.contextMenuStripECATParam = new System.Windows.Forms.ContextMenuStrip();
+			this.contextMenuStripECATParam = new System.Windows.Forms.ContextMenuStrip(this.components);
 			this.menuitemECATParamEdit = new System.Windows.Forms.ToolStripMenuItem();
 			this.menuitemECATParamRefresh = new System.Windows.Forms.ToolStripMenuItem();
 			this.contextMenuStripECATParam.SuspendLayout();
