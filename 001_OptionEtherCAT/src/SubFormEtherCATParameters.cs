@@ -264,7 +264,7 @@ namespace OptionEtherCAT
 				EtherCATObjectBase ecatobj = (EtherCATObjectBase)lvi.Tag;
 				if (ecatobj != null && ecatobj.IsEditable)
 				{
-					FormEditValue dlgedit = new FormEditValue(m_EtherCAT, ecatobj);
+					using (FormEditValue dlgedit = new FormEditValue(m_EtherCAT, ecatobj))
 					if (dlgedit.ShowDialog() == DialogResult.OK)
 					{
 						byte[] readdata;
@@ -272,7 +272,7 @@ namespace OptionEtherCAT
 						// The value is read back from the drive rather than taken from the dialog,
 						// so the row shows what the drive actually holds. If the read fails, the
 						// row keeps its old text.
-						if (m_EtherCAT.Comm.Command_ECAT_ReadObjectBuffer(ecatobj.ID, ecatobj.SubIndex, out readdata, out wresult))
+						if (m_EtherCAT.Comm.Command_ECAT_ReadObjectBuffer(ecatobj.ID, ecatobj.SubIndex, out readdata, out wresult) && wresult == 0)
 						{
 							// 更新它价值并且显示是接近
 							ecatobj.UpdateValueBuffer(readdata);
@@ -348,6 +348,7 @@ namespace OptionEtherCAT
 				{
 					SaveToFile(commEthercat, dlgsave.FileName);
 				}
+				dlgsave.Dispose();
 			}
 		}
 		/// <summary>
@@ -365,6 +366,7 @@ namespace OptionEtherCAT
 				{
 					LoadFromFile(commEthercat, device.ModelDesc, dlgopen.FileName);
 				}
+				dlgopen.Dispose();
 			}
 		}
 
@@ -402,6 +404,7 @@ namespace OptionEtherCAT
 						MessageBox.Show(msg, Properties.Resources.TITLE_FWUPDATE);
 					});
 				}
+				dlgopen.Dispose();
 			}
 		}
 
@@ -597,6 +600,7 @@ namespace OptionEtherCAT
 							{
 								sKeyNameTemp = string.Format("0x{0:X04}{1:X02}", cbsobj.ID, (cbsobj.SubIndex & 0xff));
 								sCommName = string.Format("Object 0x{0:X4} subindex {1}", cbsobj.ID, cbsobj.SubIndex);
+								if (!settings.FindValue(sSectionParam, sKeyNameTemp)) continue;
 								sValueTemp = settings.GetString(sSectionParam, sKeyNameTemp);
 								if (cbsobj.SetValue(sValueTemp))
 								{
