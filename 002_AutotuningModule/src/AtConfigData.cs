@@ -99,8 +99,8 @@ namespace AutotuningModule
         private double _inertiaRatioTickFrequency = (InertiaRatioMax - InertiaRatioMin + 1) / FrequencyCountA;
         private double _posKpTickFrequency = (PosKpMax - PosKpMin + 1) / FrequencyCountB;
         private double _velWnTickFrequency = (VelWnMax - VelWnMin + 1) / FrequencyCountA;
-        private double _velKpTickFrequency = (VelKpMax - VelKpMin + 1) / FrequencyCountB;
-        private double _velKiTickFrequency = (VelKiMax - VelKiMin + 1) / FrequencyCountB;
+        private double _velKpTickFrequency = (VelKpMax - VelKpMin + 1.0) / FrequencyCountB;
+        private double _velKiTickFrequency = (VelKiMax - VelKiMin + 1.0) / FrequencyCountB;
     }
 
     public partial class AtConfigData
