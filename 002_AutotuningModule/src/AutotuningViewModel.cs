@@ -1051,7 +1051,7 @@ namespace AutotuningModule
                     ClearGraph();
                     // The period is set before the run, so the graph's time axis matches the
                     // sampling period in effect.
-                    GraphViewModel.SetSamplingPeriod(GetDataSamplingPeriodValueMs());
+                    GraphViewModel.SetSamplingPeriod(MyUtility.ConvertDataSamplingPeriodToMillisecond((byte)DataSamplingPeriod.Display, AutotuningViewModel.ExecutionPeriod));
                     IsTestRun = false;
                     SetOperationRequested(OperationSequences.Tuning);
                 }
@@ -1072,7 +1072,7 @@ namespace AutotuningModule
             {
                 // A test run needs no option check; it always starts with TS.
                 ClearGraph();
-                GraphViewModel.SetSamplingPeriod(GetDataSamplingPeriodValueMs());
+                GraphViewModel.SetSamplingPeriod(MyUtility.ConvertDataSamplingPeriodToMillisecond((byte)DataSamplingPeriod.Display, AutotuningViewModel.ExecutionPeriod));
                 IsTestRun = true;
                 SetOperationRequested(OperationSequences.TestRun);
             }
@@ -4670,21 +4670,39 @@ namespace AutotuningModule
             };
             // Values are applied as read, without range checks.
             bool isError = false;
-            TuningMotionData.PosMotionItem.UsrVal = simpleIni.ReadInt(IniSectionTuneMotion, IniKeyIncPos, out isError);
-            TuningMotionData.VelMotionItem.SpdUsrVal = simpleIni.ReadInt(IniSectionTuneMotion, IniKeySpeed, out isError);
-            TuningMotionData.VelMotionItem.AccUsrVal = simpleIni.ReadInt(IniSectionTuneMotion, IniKeyAccDec, out isError);
-            TestMotionData.PosMotionItem.UsrVal = simpleIni.ReadInt(IniSectionTestMotion, IniKeyIncPos, out isError);
-            TestMotionData.VelMotionItem.SpdUsrVal = simpleIni.ReadInt(IniSectionTestMotion, IniKeySpeed, out isError);
-            TestMotionData.VelMotionItem.AccUsrVal = simpleIni.ReadInt(IniSectionTestMotion, IniKeyAccDec, out isError);
+            bool anyError = false;
+            var tunePos = simpleIni.ReadInt(IniSectionTuneMotion, IniKeyIncPos, out isError); anyError |= isError;
+            var tuneSpd = simpleIni.ReadInt(IniSectionTuneMotion, IniKeySpeed, out isError); anyError |= isError;
+            var tuneAcc = simpleIni.ReadInt(IniSectionTuneMotion, IniKeyAccDec, out isError); anyError |= isError;
+            var testPos = simpleIni.ReadInt(IniSectionTestMotion, IniKeyIncPos, out isError); anyError |= isError;
+            var testSpd = simpleIni.ReadInt(IniSectionTestMotion, IniKeySpeed, out isError); anyError |= isError;
+            var testAcc = simpleIni.ReadInt(IniSectionTestMotion, IniKeyAccDec, out isError); anyError |= isError;
             // (byte) keeps only the low 8 bits of the stored number; for example, 300 becomes 44.
-            ConfigData.InertiaRatio.Display = (byte)(simpleIni.ReadLong(IniSectionResult, IniKeyInertiaRatio, out isError));
-            ConfigData.VelWn.Display = (byte)(simpleIni.ReadLong(IniSectionResult, IniKeyVelWn, out isError));
-            ConfigData.PosKp.Display = simpleIni.ReadUshort(IniSectionResult, IniKeyPosKp, out isError);
-            ConfigData.VelKp.Display = simpleIni.ReadUInt(IniSectionResult, IniKeyVelKp, out isError);
-            ConfigData.VelKi.Display = simpleIni.ReadUInt(IniSectionResult, IniKeyVelKi, out isError);
+            var inertiaRatio = (byte)(simpleIni.ReadLong(IniSectionResult, IniKeyInertiaRatio, out isError)); anyError |= isError;
+            var velWn = (byte)(simpleIni.ReadLong(IniSectionResult, IniKeyVelWn, out isError)); anyError |= isError;
+            var posKp = simpleIni.ReadUshort(IniSectionResult, IniKeyPosKp, out isError); anyError |= isError;
+            var velKp = simpleIni.ReadUInt(IniSectionResult, IniKeyVelKp, out isError); anyError |= isError;
+            var velKi = simpleIni.ReadUInt(IniSectionResult, IniKeyVelKi, out isError); anyError |= isError;
             // Read back as the numeric enum value that SaveFile writes, so a saved period restores
             // unchanged.
-            DataSamplingPeriod.Display = (DataSamplingPeriodTypes)(byte)simpleIni.ReadLong(IniSectionGrph, IniKeyDsp, out isError);
+            var dsp = (DataSamplingPeriodTypes)(byte)simpleIni.ReadLong(IniSectionGrph, IniKeyDsp, out isError); anyError |= isError;
+            if (anyError)
+            {
+                PopupMessageBox(Properties.Resources.AT_TXT_ParameterReadError, Properties.Resources.AT_TXT_Autotuning, MessageBoxButton.OK, MessageBoxImage.Warning);
+                return false;
+            }
+            TuningMotionData.PosMotionItem.UsrVal = tunePos;
+            TuningMotionData.VelMotionItem.SpdUsrVal = tuneSpd;
+            TuningMotionData.VelMotionItem.AccUsrVal = tuneAcc;
+            TestMotionData.PosMotionItem.UsrVal = testPos;
+            TestMotionData.VelMotionItem.SpdUsrVal = testSpd;
+            TestMotionData.VelMotionItem.AccUsrVal = testAcc;
+            ConfigData.InertiaRatio.Display = inertiaRatio;
+            ConfigData.VelWn.Display = velWn;
+            ConfigData.PosKp.Display = posKp;
+            ConfigData.VelKp.Display = velKp;
+            ConfigData.VelKi.Display = velKi;
+            DataSamplingPeriod.Display = dsp;
 
             return true;
         }
