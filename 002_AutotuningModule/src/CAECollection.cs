@@ -90,7 +90,9 @@ namespace AutotuningModule
         {
             if (Items.Count > 0)
             {
-                // Existing bounds are not cleared first, so this pass can only widen them.
+                // Bounds are cleared to 0 first, then widened by each remaining item.
+                PositionCmdMax = PositionCmdMin = PositionActMax = PositionActMin = PositionErrMax = PositionErrMin = 0;
+                SpeedCmdMax = SpeedCmdMin = SpeedActMax = SpeedActMin = SpeedErrMax = SpeedErrMin = 0;
                 for (var i = 0; i < Items.Count; i++)
                 {
                     SetMinMax(Items[i]);
