@@ -344,13 +344,13 @@ namespace AutotuningModule
         /// <summary>
         /// Counts ticks and publishes the count once at least 1000 ms of TickCount have passed. At
         /// the 60 ms interval a second holds about 16 ticks (1000 / 60 ≈ 16.7). Because
-        /// _iPreviousTick starts at 0, the first call publishes as soon as TickCount is past 1000.
+        /// _iPreviousTick starts at 0, the first call publishes unless TickCount is within 0 to 999.
         /// </summary>
         public void UpdateFps()
         {
             ++_iFrameCount;
             _iCurrentTick = Environment.TickCount;
-            if (_iCurrentTick >= (_iPreviousTick + 1000))
+            if (unchecked((uint)(_iCurrentTick - _iPreviousTick)) >= 1000)
             {
                 Fps = _iFrameCount;
                 _iPreviousTick = _iCurrentTick;
