@@ -48,6 +48,7 @@ namespace AutotuningModule
                 {
                     SetUsrMax();
                     SetUsrMin();
+                    RawCvt = Convert(RawVal);
                     UsrCvt = ConvertBack(UsrVal);
                 }
             }
