@@ -316,6 +316,7 @@ namespace AutotuningModule
             {
                 if (SetProperty(ref _accRawMin, value))
                 {
+                    SetAccUsrMax();
                     SetAccUsrMin();
                 }
             }
