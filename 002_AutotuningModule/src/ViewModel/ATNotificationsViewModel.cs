@@ -32,6 +32,7 @@ namespace AutotuningModule.ViewModel
         public void SetCustomNotification()
         {
             CustomNotificationBackground = Color.FromRgb(0xF7, 0x94, 0x1E);
+            CustomNotificationBackgroundBrush = new SolidColorBrush(CustomNotificationBackground);
             CustomNotificationHeight = 100;
             CustomNotificationWidth = 380;
             ShowImage = true;
