@@ -53,16 +53,20 @@ namespace NetworkModule
             if (m_CurrentLoader != null)
                 return;
 
+            LoaderPack started = null;
             lock (m_QueueLocker)
             {
+                if (m_CurrentLoader != null)
+                    return;
                 if (m_LoadingQueue.Count > 0)
                 {
                     m_CurrentLoader = m_LoadingQueue.Peek();
                     m_LoadingQueue.Dequeue();
+                    started = m_CurrentLoader;
                 }
             }
 
-            if (m_CurrentLoader != null)
+            if (started != null)
             {
                 // A fresh worker per job keeps handlers from an earlier job from being attached
                 // twice.
@@ -70,7 +74,7 @@ namespace NetworkModule
                 { 
                     m_bgworker.WorkerSupportsCancellation = true;
                     m_bgworker.WorkerReportsProgress = true;
-                    m_bgworker.DoWork += new DoWorkEventHandler(m_CurrentLoader.Loader.WorkLoading);
+                    m_bgworker.DoWork += new DoWorkEventHandler(started.Loader.WorkLoading);
                     m_bgworker.ProgressChanged += new ProgressChangedEventHandler(bgworker_ProgressChanged);
                     m_bgworker.RunWorkerCompleted += new RunWorkerCompletedEventHandler(bgworker_RunWorkerCompleted);
                     m_bgworker.RunWorkerAsync();
@@ -85,7 +89,10 @@ namespace NetworkModule
                 // Drops pending jobs and asks the running one to stop. The job sees this only if
                 // its delegate checks CancellationPending. Completion still fires, so its
                 // Completed action still runs.
-                m_LoadingQueue.Clear();
+                lock (m_QueueLocker)
+                {
+                    m_LoadingQueue.Clear();
+                }
                 m_bgworker.CancelAsync();
             }
         }
