@@ -138,7 +138,7 @@ namespace NetworkModule
             if (filepathname.Length <= 0)
                 return FWUPDATE_RESULT.RESULT_ERR_FILENOTEXIST;
             // verify efw file checksum
-            FileStream fs;
+            FileStream fs = null;
             byte[] buffer = new byte[256];
             int rc;
 
@@ -153,12 +153,16 @@ namespace NetworkModule
             }
             catch (Exception)
             {
+                fs?.Close();
                 return FWUPDATE_RESULT.RESULT_ERR_FILEACCESS;
             }
 
             // A file shorter than the 256-byte header counts as an access error.
             if (rc != 256)
+            {
+                fs.Close();
                 return FWUPDATE_RESULT.RESULT_ERR_FILEACCESS;
+            }
 
             uint length = BitConverter.ToUInt32(buffer, 12);
             uint checksum = BitConverter.ToUInt32(buffer, 16);
@@ -167,14 +171,22 @@ namespace NetworkModule
             {
                 try
                 {
-                    csum += (byte)fs.ReadByte();
+                    int b = fs.ReadByte();
+                    if (b < 0)
+                    {
+                        fs.Close();
+                        return FWUPDATE_RESULT.RESULT_ERR_FILEACCESS;
+                    }
+                    csum += (byte)b;
                 }
                 catch (Exception)
                 {
+                    fs.Close();
                     return FWUPDATE_RESULT.RESULT_ERR_FILEACCESS;
                 }
 
             }
+            fs.Close();
             csum = ~csum;
             if (checksum != csum)
                 return FWUPDATE_RESULT.RESULT_ERR_FILECHECKSUM;
@@ -301,12 +313,16 @@ namespace NetworkModule
                 }
                 catch (Exception)
                 {
+                    fs.Close();
+                    Comm.Command_Memory_WriteEnable(memmap.Location, memmap.Address, memmap.Length, false);
                     e.Result = FWUPDATE_RESULT.RESULT_ERR_FILEACCESS;
                     return;
                 }
 
                 if (!Comm.Command_Memory_Write(memmap.Location, writeblock.Address, (uint)lenloaded, writeblock))
                 {
+                    fs.Close();
+                    Comm.Command_Memory_WriteEnable(memmap.Location, memmap.Address, memmap.Length, false);
                     e.Result = FWUPDATE_RESULT.RESULT_ERR_COMM;
                     return;
                 }
@@ -314,7 +330,7 @@ namespace NetworkModule
                 length2 -= lenloaded;
                 if (worker != null && worker.WorkerReportsProgress)
                 {
-                    worker.ReportProgress((int)(100 * (iLoadedSize + 0) / fs.Length), "Writing...");
+                    worker.ReportProgress((int)(100L * (iLoadedSize + 0) / fs.Length), "Writing...");
                 }
             }
             fs.Close();
@@ -328,10 +344,9 @@ namespace NetworkModule
         public ConcurrentQueue<LOGMSG_PACKET> LogPacketQueue { get; private set; } = new ConcurrentQueue<LOGMSG_PACKET>();
 
         /// <summary>
-        /// Static, so every instance shares one translator, built from the ObjectsInfo of the first
-        /// instance that asks for it.
+        /// Each instance has its own translator, built from its own ObjectsInfo on first use.
         /// </summary>
-        static VCPComm_LogTranslator m_LogTranslator;
+        VCPComm_LogTranslator m_LogTranslator;
         public VCPComm_LogTranslator LogTranslator
         {
             get
@@ -463,7 +478,7 @@ namespace NetworkModule
                 PositionStatusList = new List<PositionStatus>();
                 PositionStatusList.Add(new PositionStatus { Name = "Cmd Pos", Obj = "OBJ_CUR_POS", Unit = "pulse" });
                 PositionStatusList.Add(new PositionStatus { Name = "Actual Pos", Obj = "OBJ_ACT_POS", Unit = "pulse" });
-                PositionStatusList.Add(new PositionStatus { Name = "Actual Pos", Obj = "OBJ_CUR_VEL", Unit = "pps" });
+                PositionStatusList.Add(new PositionStatus { Name = "Cmd Vel", Obj = "OBJ_CUR_VEL", Unit = "pps" });
                 PositionStatusList.Add(new PositionStatus { Name = "Pos Error", Obj = "OBJ_POS_ERR", Unit = "pulse" });
             }
 
