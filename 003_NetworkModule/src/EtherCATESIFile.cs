@@ -47,12 +47,14 @@ namespace NetworkModule
                     XmlAttribute attRev = nodeType.Attributes["RevisionNo"];
                     if (attPC != null && attRev != null)
                     {
-                        uint pc, rn;
+                        uint pc = 0, rn = 0;
                         // The first two characters are treated as a prefix and dropped before hex
                         // parsing. A value that fails to parse leaves 0, so it can only match a
                         // requested code of 0.
-                        uint.TryParse(attPC.Value.Substring(2), NumberStyles.HexNumber, CultureInfo.CurrentCulture, out pc);
-                        uint.TryParse(attRev.Value.Substring(2), NumberStyles.HexNumber, CultureInfo.CurrentCulture, out rn);
+                        if (attPC.Value.Length >= 2)
+                            uint.TryParse(attPC.Value.Substring(2), NumberStyles.HexNumber, CultureInfo.CurrentCulture, out pc);
+                        if (attRev.Value.Length >= 2)
+                            uint.TryParse(attRev.Value.Substring(2), NumberStyles.HexNumber, CultureInfo.CurrentCulture, out rn);
                         // The first match wins, and later Devices with the same codes are never
                         // reached.
                         if (productcode == pc && revisionno == rn)
@@ -79,7 +81,7 @@ namespace NetworkModule
                 // Without a usable Index, Name, BitSize, Type and Flags, the object is skipped
                 // silently.
                 nodeObjIndex = nodeObj.SelectSingleNode("Index");
-                if (nodeObjIndex != null && ushort.TryParse(nodeObjIndex.InnerText.Substring(2), NumberStyles.HexNumber, CultureInfo.CurrentCulture, out ushObjIndex))
+                if (nodeObjIndex != null && nodeObjIndex.InnerText.Length >= 2 && ushort.TryParse(nodeObjIndex.InnerText.Substring(2), NumberStyles.HexNumber, CultureInfo.CurrentCulture, out ushObjIndex))
                 {
                     nodeObjName = nodeObj.SelectSingleNode("Name");
                     if (nodeObjName != null)
@@ -222,7 +224,7 @@ namespace NetworkModule
                         {
                             // Plain entries take their number from SubIdx, so any gaps in the
                             // numbering are kept.
-                            if (!byte.TryParse(nodeSubIndex.InnerText, out subindex)) break;
+                            if (nodeSubIndex == null || !byte.TryParse(nodeSubIndex.InnerText, out subindex)) break;
                             EtherCATSubObjectInfo sub = new EtherCATSubObjectInfo(index, subindex);
                             sub.UpdateObjectInfo(name, u16DataType, length, access);
                             iObj.SubObjects.Add(sub);
@@ -303,7 +305,7 @@ namespace NetworkModule
             foreach (XmlNode nodeData in nodeDevice.SelectNodes("Profile/Dictionary/DataTypes/DataType"))
             {
                 XmlNode typename = nodeData.SelectSingleNode("Name");
-                if (type.Equals(typename.InnerText))
+                if (typename != null && type.Equals(typename.InnerText))
                     return nodeData;
             }
             return null;
@@ -343,7 +345,7 @@ namespace NetworkModule
                 node_code = node.SelectSingleNode("TextId");
                 // TextId is hex after a two-character prefix. Entries with a bad TextId or no
                 // MessageText are skipped.
-                if (node_code != null && ushort.TryParse(node_code.InnerText.Substring(2), NumberStyles.HexNumber, CultureInfo.CurrentCulture, out code))
+                if (node_code != null && node_code.InnerText.Length >= 2 && ushort.TryParse(node_code.InnerText.Substring(2), NumberStyles.HexNumber, CultureInfo.CurrentCulture, out code))
                 {
                     node_text = node.SelectSingleNode("MessageText");
                     if (node_text != null)
