@@ -68,9 +68,13 @@ namespace NetworkModule
                 Array.Copy(BitConverter.GetBytes(filetype), 0, buffer, 8, 4);
                 Array.Copy(BitConverter.GetBytes(filelength), 0, buffer, 12, 4);
                 Array.Copy(BitConverter.GetBytes(filechecksum), 0, buffer, 16, 4);
-                // The copy length counts characters, capped at 128. For ASCII names that equals
-                // the byte count.
-                Array.Copy(Encoding.UTF8.GetBytes(filename), 0, buffer, 20, Math.Min(filename.Length, MAX_FW_FNAME_SIZE));
+                // The copy length counts UTF-8 bytes, capped at 128 and kept on a character
+                // boundary.
+                byte[] namebytes = Encoding.UTF8.GetBytes(filename);
+                int namelen = Math.Min(namebytes.Length, MAX_FW_FNAME_SIZE);
+                while (namelen > 0 && namelen < namebytes.Length && (namebytes[namelen] & 0xC0) == 0x80)
+                    --namelen;
+                Array.Copy(namebytes, 0, buffer, 20, namelen);
                 return buffer;
             }
 
