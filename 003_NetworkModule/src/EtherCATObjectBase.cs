@@ -150,10 +150,10 @@ namespace NetworkModule
                     case ECAT_DATA_TYPE.UINT64: return (BitConverter.ToUInt64(m_buffer, 0));
                     case ECAT_DATA_TYPE.STRING:
                         // Encoding.Default is the system ANSI code page. The text is cut at the
-                        // first NUL, unless that NUL is the very first character.
+                        // first NUL.
                         string sVal = Encoding.Default.GetString(m_buffer);
                         int index = sVal.IndexOf('\x00');
-                        if (index > 0)
+                        if (index >= 0)
                             sVal = sVal.Remove(index);
                         return sVal;
                 }
@@ -182,7 +182,7 @@ namespace NetworkModule
                     case ECAT_DATA_TYPE.STRING:                     
                         string sVal = Encoding.Default.GetString(m_buffer);
                         int index = sVal.IndexOf('\x00');
-                        if (index > 0)
+                        if (index >= 0)
                             sVal = sVal.Remove(index);
                         return sVal;
                 }
