@@ -91,11 +91,13 @@ namespace NetworkModule
 				}
 				else
 				{
+					((VCPComm)comm).Close();
 					return CONNECT_RESULT.UNKNOWN_NETWORK;
 				}
 			}
 			else
 			{
+				((VCPComm)comm).Close();
 				return CONNECT_RESULT.FAIL_READ_NETWORK_TYPE;
 			}
 
@@ -109,7 +111,10 @@ namespace NetworkModule
 
 			// Without a model description, no device is stored and the previous m_Device is kept.
 			if (modeldesc == null)
+			{
+				((VCPComm)comm).Close();
 				return CONNECT_RESULT.NO_MODEL_DESC_FILE;
+			}
 
 			m_Device = new DevicePOS(comm, netFunc, modeldesc);
 			// Lets the device clear m_Device when its link closes.
@@ -146,11 +151,13 @@ namespace NetworkModule
 				}
 				else
 				{
+					((VCPComm)comm).Close();
 					return CONNECT_RESULT.UNKNOWN_NETWORK;
 				}
 			}
 			else
 			{
+				((VCPComm)comm).Close();
 				return CONNECT_RESULT.FAIL_READ_NETWORK_TYPE;
 			}
 
@@ -163,7 +170,10 @@ namespace NetworkModule
 			}
 
 			if (modeldesc == null)
+			{
+				((VCPComm)comm).Close();
 				return CONNECT_RESULT.NO_MODEL_DESC_FILE;
+			}
 
 			m_Device = new DevicePOS(comm, netFunc, modeldesc);
 			m_Device.CommClosed += Device_CommClosed;
@@ -226,9 +236,10 @@ namespace NetworkModule
 		{
 			while (m_bRunningThreadReadStatus)
 			{
-				if (!m_bPauseReadingStatus && m_Device != null)
+				DevicePOS device = m_Device;
+				if (!m_bPauseReadingStatus && device != null)
 				{
-					m_Device.ReadStatus();
+					device.ReadStatus();
 				}
 				// About 10 polls per second. Network register reads are throttled to once per
 				// second inside.
@@ -260,9 +271,10 @@ namespace NetworkModule
 		{
 			while (m_bRunningThreadLogCollector)
 			{
-				if (m_Device != null)
+				DevicePOS device = m_Device;
+				if (device != null)
 				{
-					m_Device.CollectLogs();
+					device.CollectLogs();
 				}
 				Thread.Sleep(50);
 			}
