@@ -139,7 +139,7 @@ namespace NetworkModule
         /// <summary>
         /// Return buffer size
         /// </summary>
-        public UInt32 BufferSize { get { if (m_Buffer.Length == 0) return 0; return (UInt32)m_Buffer.Length; } }
+        public UInt32 BufferSize { get { if (m_Buffer == null || m_Buffer.Length == 0) return 0; return (UInt32)m_Buffer.Length; } }
         /// <summary>
         /// memory total space
         /// </summary>
