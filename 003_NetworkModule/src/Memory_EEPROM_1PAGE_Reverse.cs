@@ -80,13 +80,13 @@ namespace NetworkModule
             // rather than stale.
             m_listParams = null;
             m_listInfo = null;
-            if (m_Buffer == null) return false;
+            if (m_Buffer == null || m_Buffer.Length < 4) return false;
 
             // Every 8-byte slot is counted, including slot 0 that holds the status, so a 4096-byte
             // dump gives 512. Trailing bytes short of a full slot are ignored.
             m_nTotalMemorySpace = (Int32)(BufferSize / SIZE_ITEM);
 
-            // The buffer must hold at least 4 bytes, otherwise BitConverter throws.
+            // The length check above keeps this 4-byte read inside the buffer.
             m_PageStatus = BitConverter.ToUInt32(m_Buffer, (Int32)0);
 
             m_nUsedMemorySpace = 0;
