@@ -53,22 +53,29 @@ namespace NetworkModule
             }
             else
             {
-                Newtonsoft.Json.JsonTextReader reader;
+                Newtonsoft.Json.JsonTextReader reader = null;
                 Newtonsoft.Json.Linq.JToken tokendoc;
                 try
                 {
                     // A file that cannot be opened or is not valid JSON returns FILEOPEN.
                     reader = new Newtonsoft.Json.JsonTextReader(new StreamReader(sfilepathname));
                     tokendoc = Newtonsoft.Json.Linq.JToken.ReadFrom(reader);
+                    reader.Close();
                 }
                 catch (System.Exception)
                 {
+                    if (reader != null)
+                        reader.Close();
                     return return_code;
                 }
                 // The document must carry Info with both Product_Type and JSON_Ver.
                 Newtonsoft.Json.Linq.JToken tokenInfo = tokendoc.SelectToken("Info");
+                if (tokenInfo == null)
+                    return DOWNLOAD_RESULT.WRONGFILE;
                 string type = tokenInfo.Value<string>("Product_Type");
                 string ver = tokenInfo.Value<string>("JSON_Ver");
+                if (type == null || ver == null)
+                    return DOWNLOAD_RESULT.WRONGFILE;
                 // Product names compare case-insensitively. An unrecognised name still loads, with
                 // type UNKNOWN.
                 if (type.Equals("Alleria-SERVO", System.StringComparison.CurrentCultureIgnoreCase))
@@ -101,7 +108,6 @@ namespace NetworkModule
                         }
                     }
                 }
-                reader.Close();
             }
             return return_code;
         }
@@ -133,9 +139,17 @@ namespace NetworkModule
             uint cmd_counter = 0;
             uint unknown_counter = 0;
 
-            foreach (Newtonsoft.Json.Linq.JToken token in tokenDoc.SelectToken("Operations"))
+            Newtonsoft.Json.Linq.JToken tokenOps = tokenDoc.SelectToken("Operations");
+            if (tokenOps == null)
+            {
+                return DOWNLOAD_RESULT.WRONGFILE;
+            }
+
+            foreach (Newtonsoft.Json.Linq.JToken token in tokenOps)
             {
                 string op = token.Value<string>("Operation");
+                if (op == null)
+                    return DOWNLOAD_RESULT.WRONGFILE;
                 ushort addr = token.Value<ushort>("Index");
                 int data = (int)token.Value<long>("Data");
                 // Only "MDA", matched case-sensitively, counts. Other operations are tallied, and
