@@ -80,6 +80,7 @@ namespace NetworkModule
 
                     if (checkValue != targetValue)
                     {
+                        rVal = DOWNLOAD_RESULT.CMDFAILED;
                         break;
                     }
                 }
