@@ -213,8 +213,10 @@ namespace NetworkModule
             }
 
             // Unlike SaveToDevice, no verify step runs here.
-            comm.CmdEx_MotorDBSaveDriveParam();
-            comm.CmdEx_MotorDBSaveMotorParam();
+            if (!comm.CmdEx_MotorDBSaveDriveParam())
+                return DOWNLOAD_RESULT.CMDFAILED;
+            if (!comm.CmdEx_MotorDBSaveMotorParam())
+                return DOWNLOAD_RESULT.CMDFAILED;
 
             int encoderresol;
             comm.CmdEx_MotorDBReadParam(ADDR_ENCRES, out encoderresol); // Encoder Resolution = 0 in Linear
