@@ -107,7 +107,14 @@ namespace NetworkModule
             WorkLoadEtherCAT_ObjectList_fromESIFile(sender, e);
             WorkLoadEtherCAT_ObjectList_fromDevice(sender, e);
 
-            ListLoaded = true;
+            if (!e.Cancel && e.Result is bool loaded && loaded)
+            {
+                ListLoaded = true;
+            }
+            else
+            {
+                ObjectsInfo.Clear();
+            }
         }
 
         /// <summary>
@@ -394,7 +401,7 @@ namespace NetworkModule
                 // Inaccessible or zero-length objects are not read and keep their current IsExist.
                 if (objInfo.Access != EtherCATObjectAccessType.NOT_ACCESSIBLE && objInfo.Length > 0)
                 {
-                    if (m_Comm.Command_ECAT_ReadObjectBuffer(objInfo.ID, 0, out buffer, out lErr))
+                    if (m_Comm.Command_ECAT_ReadObjectBuffer(objInfo.ID, 0, out buffer, out lErr) && lErr == 0)
                     {
                         objInfo.IsExist = true;
                         objInfo.UpdateValueBuffer(buffer);
@@ -419,7 +426,7 @@ namespace NetworkModule
 
                         if (subInfo.Access != EtherCATObjectAccessType.NOT_ACCESSIBLE && subInfo.Length > 0)
                         {
-                            if (m_Comm.Command_ECAT_ReadObjectBuffer(subInfo.ID, subInfo.SubIndex, out buffer, out lErr))
+                            if (m_Comm.Command_ECAT_ReadObjectBuffer(subInfo.ID, subInfo.SubIndex, out buffer, out lErr) && lErr == 0)
                             {
                                 subInfo.IsExist = true;
                                 subInfo.UpdateValueBuffer(buffer);
@@ -545,7 +552,7 @@ namespace NetworkModule
             ECATOBJ_DESC objDesc = default(ECATOBJ_DESC);
             if (m_Comm.Command_ECAT_ReadObjectDescription(id, subindex, out objDesc))
             {
-                if (m_Comm.Command_ECAT_ReadObjectBuffer(id, subindex, out byte[] buffer, out ushort err))
+                if (m_Comm.Command_ECAT_ReadObjectBuffer(id, subindex, out byte[] buffer, out ushort err) && err == 0)
                 {
                     if (subindex == 0)
                     {

@@ -447,7 +447,7 @@ namespace NetworkModule
 				// the first poll in SAFEOP or OP always reads it.
 				if (Status_ESM >= ECM_SAFEOP && Status_ESM_backup <= ECM_SAFEOP)
 				{
-					if (((IVCPComm_EtherCAT)Comm).Command_ECAT_ReadObjectBuffer(0x1C32, 1, out buffer, out errorcode))
+					if (((IVCPComm_EtherCAT)Comm).Command_ECAT_ReadObjectBuffer(0x1C32, 1, out buffer, out errorcode) && errorcode == 0)
 					{
 						// Only the low byte of the 16-bit value is kept.
 						this.Status_SyncType = (byte)BitConverter.ToUInt16(buffer, 0);
