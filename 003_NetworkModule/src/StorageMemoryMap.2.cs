@@ -82,7 +82,7 @@ namespace NetworkModule
 
                 Selected?.Invoke(this, new EventArgs());
             }
-            return false;
+            return map_info != null;
         }
 
         public void Reset()
@@ -172,9 +172,10 @@ namespace NetworkModule
                 return;
             }
 
-            byte loc = SelectedMemory.Location;
-            uint addr = SelectedMemory.Address;
-            int len = (int)SelectedMemory.Length;
+            MemoryMapInfo target = SelectedMemory;
+            byte loc = target.Location;
+            uint addr = target.Address;
+            int len = (int)target.Length;
             int ptrBuffer = 0;
 
             // From here on, every early return reports failure unless the read is cancelled.
@@ -192,17 +193,17 @@ namespace NetworkModule
                     ReadAmount = mdataUint.Length;
                     // Clamps the copy to the space left in Buffer, so a long reply never writes
                     // past its end.
-                    if (ptrBuffer + ReadAmount > SelectedMemory.Buffer.Length)
+                    if (ptrBuffer + ReadAmount > target.Buffer.Length)
                     {
-                        if (SelectedMemory.Buffer.Length - ptrBuffer > 0)
-                            ReadAmount = (uint)(SelectedMemory.Buffer.Length - ptrBuffer);
+                        if (target.Buffer.Length - ptrBuffer > 0)
+                            ReadAmount = (uint)(target.Buffer.Length - ptrBuffer);
                         else
                         {
                             e.Result = false;
                             return;
                         }
                     }
-                    Buffer.BlockCopy(mdataUint.data, 0, SelectedMemory.Buffer, ptrBuffer, (int)ReadAmount);
+                    Buffer.BlockCopy(mdataUint.data, 0, target.Buffer, ptrBuffer, (int)ReadAmount);
                 }
                 else
                 {
@@ -222,7 +223,7 @@ namespace NetworkModule
                 if (worker != null)
                 {
                     if (worker.WorkerReportsProgress)
-                        worker.ReportProgress((int)(100 * (ptrBuffer + 1) / SelectedMemory.Length), "Loading Memory...");
+                        worker.ReportProgress((int)(100L * (ptrBuffer + 1) / target.Length), "Loading Memory...");
                     if (worker.CancellationPending)
                     {
                         e.Cancel = true;
@@ -231,7 +232,7 @@ namespace NetworkModule
                 }
             }
 
-            SelectedMemory.Loaded = true;
+            target.Loaded = true;
             Updated?.Invoke(this, new EventArgs());
             e.Result = true;
         }
@@ -274,13 +275,19 @@ namespace NetworkModule
                 mdataUint.data = new byte[WriteAmount];
                 Buffer.BlockCopy(FileData, ptrBuffer, mdataUint.data, 0, WriteAmount);
 
-                m_Comm.Command_Memory_Write(loc, (uint)(addr + ptrBuffer), WriteAmount, mdataUint);
+                if (!m_Comm.Command_Memory_Write(loc, (uint)(addr + ptrBuffer), WriteAmount, mdataUint))
+                {
+                    m_Comm.Command_Memory_WriteEnable(loc, addr, LeftCount, false);
+                    e.Result = false;
+                    return;
+                }
 
                 ptrBuffer += WriteAmount;
                 FileSize -= WriteAmount;
 
                 if (!m_Comm.IsConnected)
                 {
+                    m_Comm.Command_Memory_WriteEnable(loc, addr, LeftCount, false);
                     e.Result = false;
                     return;
                 }
@@ -288,9 +295,10 @@ namespace NetworkModule
                 if (worker != null)
                 {
                     if (worker.WorkerReportsProgress)
-                        worker.ReportProgress((int)(100 * (ptrBuffer + 1) / LeftCount), "Writing...");
+                        worker.ReportProgress((int)(100L * (ptrBuffer + 1) / LeftCount), "Writing...");
                     if (worker.CancellationPending)
                     {
+                        m_Comm.Command_Memory_WriteEnable(loc, addr, LeftCount, false);
                         e.Cancel = true;
                         return;
                     }
@@ -336,6 +344,11 @@ namespace NetworkModule
                     {
                         readFail++;
                     }
+                }
+                else
+                {
+                    len = 0;
+                    readFail++;
                 }
             } while (len != 0 || readFail < 10);
 
