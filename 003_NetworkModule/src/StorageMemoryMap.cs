@@ -102,8 +102,7 @@ namespace NetworkModule
         /// <summary>
         /// Matches the exact name, queues a read only if that region's buffer has not been filled
         /// yet, and then raises Selected. An unknown name changes nothing and raises no event. The
-        /// method returns false either way, so callers see the selection only through
-        /// SelectedMemory or Selected.
+        /// method returns whether the name was found.
         /// </summary>
         public bool SelectMemoryMap(string mapname)
         {
@@ -119,7 +118,7 @@ namespace NetworkModule
                 Selected?.Invoke(this, new EventArgs());
             }
 
-            return false;
+            return info != null;
         }
 
         /// <summary>
@@ -221,9 +220,10 @@ namespace NetworkModule
                 return;
             }
 
-            byte loc = SelectedMemory.Location;
-            UInt32 addr = SelectedMemory.Address;
-            int leng = (int)SelectedMemory.Length;
+            MemoryMapInfo target = SelectedMemory;
+            byte loc = target.Location;
+            UInt32 addr = target.Address;
+            int leng = (int)target.Length;
             int cnt = 0;
 
             e.Result = false;
@@ -242,11 +242,11 @@ namespace NetworkModule
                     rwLen = rData.Length;
                     // The copy is clipped so it never runs past the buffer; if nothing is left to
                     // fill, the job fails.
-                    if ((cnt + rwLen) > SelectedMemory.Buffer.Length)
+                    if ((cnt + rwLen) > target.Buffer.Length)
                     {
-                        if ((SelectedMemory.Buffer.Length - cnt) > 0)
+                        if ((target.Buffer.Length - cnt) > 0)
                         {
-                            rwLen = (UInt32)(SelectedMemory.Buffer.Length - cnt);
+                            rwLen = (UInt32)(target.Buffer.Length - cnt);
                         }
                         else
                         {
@@ -254,7 +254,7 @@ namespace NetworkModule
                             return;
                         }
                     }
-                    Buffer.BlockCopy(rData.data, 0, SelectedMemory.Buffer, cnt, (int)rwLen);
+                    Buffer.BlockCopy(rData.data, 0, target.Buffer, cnt, (int)rwLen);
                 }
                 else
                 {
@@ -277,7 +277,7 @@ namespace NetworkModule
                         // For example, a Length of 4096 with 256-byte blocks gives 100*257/4096 =
                         // 6 after the first block and 100 after the last.
                         worker.ReportProgress(
-                            (int)(100 * (cnt + 1) / SelectedMemory.Length),
+                            (int)(100L * (cnt + 1) / target.Length),
                             "Loading Memory...");
                     }
                     if (worker.CancellationPending)
@@ -287,7 +287,7 @@ namespace NetworkModule
                     }
                 }
             }
-            SelectedMemory.Loaded = true;
+            target.Loaded = true;
             Updated?.Invoke(this, new EventArgs());
 
             e.Result = true;
@@ -332,7 +332,12 @@ namespace NetworkModule
                 };
                 Buffer.BlockCopy(fileBuffer, cnt, wData.data, 0, (int)rwLen);
 
-                m_Comm.Command_Memory_Write(loc, (UInt32)(addr + cnt), rwLen, wData);
+                if (!m_Comm.Command_Memory_Write(loc, (UInt32)(addr + cnt), rwLen, wData))
+                {
+                    m_Comm.Command_Memory_WriteEnable(loc, addr, leng, enable: false);
+                    e.Result = false;
+                    return;
+                }
 
                 cnt += (int)rwLen;
                 fileLength -= (int)rwLen;
@@ -340,6 +345,7 @@ namespace NetworkModule
 
                 if (!m_Comm.IsConnected)
                 {
+                    m_Comm.Command_Memory_WriteEnable(loc, addr, leng, enable: false);
                     e.Result = false;
                     return;
                 }
@@ -350,11 +356,12 @@ namespace NetworkModule
                         // Progress is measured against the region length, so writing 1024 bytes
                         // into a 4096-byte region stops at 100*1025/4096 = 25.
                         worker.ReportProgress(
-                            (int)(100 * (cnt + 1) / leng),
+                            (int)(100L * (cnt + 1) / leng),
                             "Writing...");
                     }
                     if (worker.CancellationPending)
                     {
+                        m_Comm.Command_Memory_WriteEnable(loc, addr, leng, enable: false);
                         e.Cancel = true;
                         return;
                     }
@@ -398,6 +405,11 @@ namespace NetworkModule
                     {
                         err++;
                     }
+                }
+                else
+                {
+                    leng = 0;
+                    err++;
                 }
             } while (leng != 0 || err < 10);
 
