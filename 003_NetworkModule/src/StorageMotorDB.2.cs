@@ -61,6 +61,11 @@ namespace NetworkModule
             // The list is replaced on every load, so code holding the previous list does not see
             // the new values.
             MotorDBList = LoadMotorDBInfoFile();
+            if (MotorDBList == null)
+            {
+                MotorDBList = new List<MotorDBItem>();
+                return;
+            }
             foreach (MotorDBItem item in MotorDBList)
             {
                 index++;

@@ -84,6 +84,11 @@ namespace NetworkModule
             // Each load replaces MotorDBList with a fresh list, so items obtained before the load
             // are no longer part of it.
             MotorDBList = LoadMotorDBInfoFile();
+            if (MotorDBList == null)
+            {
+                MotorDBList = new List<MotorDBItem>();
+                return;
+            }
 
             foreach (var item in MotorDBList)
             {
