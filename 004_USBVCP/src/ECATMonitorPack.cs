@@ -52,7 +52,7 @@ namespace USB_VCP
             {
                 this.Objects = newobjects;
 
-                for (int i = 0; i < newobjects.Length; i++)
+                for (int i = 0; i < newobjects.Length && i < MAX_WATCH_OBJECTS_CNT; i++)
                 {
                     this.buffObjID[(i * 3) + 0] = (byte)((newobjects[i].ID) & 0xFF);
                     this.buffObjID[(i * 3) + 1] = (byte)((newobjects[i].ID >> 8) & 0xFF);

@@ -535,7 +535,7 @@ namespace USB_VCP
                 // The caller's array is kept as is, not copied.
                 Objects = newobjects;
 
-                for (int i = 0; i < newobjects.Length; i++)
+                for (int i = 0; i < newobjects.Length && i < MAX_WATCH_OBJECTS_CNT; i++)
                 {
                     buffObjID[i * 3] = (byte)(newobjects[i].ID & 0xFF);
                     buffObjID[i * 3 + 1] = (byte)((newobjects[i].ID >> 8) & 0xFF);
