@@ -482,7 +482,7 @@ namespace USB_VCP
 
                 // Device Name => 있으면 가장 중요한 정보다.
                 if (string.IsNullOrEmpty(this.devicename))
-                    score += (nodeProductCode == null) ? 1000 : 1;
+                    score += (nodeDeviceName == null) ? 1000 : 1;
                 else
                 {
                     // An entry without DeviceName earns 1 instead of 5000, so an entry naming the

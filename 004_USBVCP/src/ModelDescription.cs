@@ -896,7 +896,7 @@ namespace USB_VCP
         /// <summary>
         /// Adds points per identity field. A requested value that matches an element scores 1000
         /// (5000 for the device name), a mismatch adds -100000, and a field missing on one side
-        /// adds 1. Example: matching network (1000), no device name requested with a ProductCode
+        /// adds 1. Example: matching network (1000), no device name requested with a DeviceName
         /// element present (1), matching vendor (1000), matching product code (1000), no swver
         /// requested but SWVersion present (1), no hwver on either side (1000) totals 4002.
         /// </summary>
@@ -917,10 +917,10 @@ namespace USB_VCP
                 score += (network.InnerText.Equals(this.network)) ? 1000 : -100000;
             }
 
-            // With no device name requested, the points depend on whether the ProductCode element
-            // is absent, not on DeviceName.
+            // With no device name requested, an Identity without DeviceName scores 1000 and one
+            // naming a device 1.
             if (string.IsNullOrEmpty(devicename)) {
-                score += (productcode == null) ? 1000 : 1;
+                score += (devname == null) ? 1000 : 1;
             }
             else if (devname == null) score += 1;
             else score += (devname.InnerText.Equals(devicename)) ? 5000 : -100000;
