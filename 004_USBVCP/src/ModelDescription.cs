@@ -705,10 +705,13 @@ namespace USB_VCP
         /// </summary>
         private static bool GetTextAttribute(XmlNode textNode, out TextAttribute textAttribute)
         {
-            string text, key;
+            string text = string.Empty, key = string.Empty;
 
-            GetAttribute(textNode, "text", string.Empty, out text);
-            GetAttribute(textNode, "key", string.Empty, out key);
+            if (textNode != null)
+            {
+                GetAttribute(textNode, "text", string.Empty, out text);
+                GetAttribute(textNode, "key", string.Empty, out key);
+            }
             textAttribute = new TextAttribute() { Text = text, Key = key };
 
             return true;
@@ -726,7 +729,8 @@ namespace USB_VCP
 
         /// <summary>
         /// Min and Max fall back to int.MinValue and int.MaxValue when their value attribute is
-        /// absent or blank. Only the option table can make this method return false.
+        /// absent or blank, or when there is no Value element. Only the option table can make this
+        /// method return false.
         /// </summary>
         private static bool GetValueMetadata(XmlNode valueNode, out ValueMetadata valueMetadata)
         {
@@ -735,21 +739,21 @@ namespace USB_VCP
             valueMetadata = new ValueMetadata();
 
             //Get Minimum
-            var nodeMin = valueNode.SelectSingleNode("Min");
-            int min;
-            GetAttributeInt(nodeMin, "value", int.MinValue, out min);
+            var nodeMin = valueNode?.SelectSingleNode("Min");
+            int min = int.MinValue;
+            if (nodeMin != null) GetAttributeInt(nodeMin, "value", int.MinValue, out min);
 
             valueMetadata.Minimum = min;
 
             //Get Maximum
-            var nodeMax = valueNode.SelectSingleNode("Max");
-            int max;
-            GetAttributeInt(nodeMax, "value", int.MaxValue, out max);
+            var nodeMax = valueNode?.SelectSingleNode("Max");
+            int max = int.MaxValue;
+            if (nodeMax != null) GetAttributeInt(nodeMax, "value", int.MaxValue, out max);
 
             valueMetadata.Maximum = max;
 
             //Get Options to Dictionary
-            var nodeOptions = valueNode.SelectNodes("Options/Option");
+            var nodeOptions = valueNode?.SelectNodes("Options/Option");
             Dictionary<int, TextAttribute> resOpts;
             // A failed option table still leaves valueMetadata set with its bounds, but the false
             // result makes the caller drop the whole item.
