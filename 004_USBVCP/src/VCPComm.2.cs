@@ -281,30 +281,30 @@ namespace USB_VCP
 
             var portnames = SerialPort.GetPortNames();
             List<string> ports = new List<string>();
-            var list_key = Registry.LocalMachine.OpenSubKey(@"SYSTEM\CurrentControlSet\Enum");
+            using (var list_key = Registry.LocalMachine.OpenSubKey(@"SYSTEM\CurrentControlSet\Enum"))
             if (list_key != null)
             {
                 foreach (var key_name in list_key.GetSubKeyNames())
+                using (var device_key = list_key.OpenSubKey(key_name))
                 {
-                    var device_key = list_key.OpenSubKey(key_name);
-                    if (device_key == null) break;
+                    if (device_key == null) continue;
                     foreach (var disp_name in device_key.GetSubKeyNames())
                     {
                         // Each matching key under Enum\<bus> is searched for instance subkeys that
                         // carry Device Parameters\PortName.
                         if (disp_name != null && disp_name.Length > 0 && device_id.Match(disp_name).Success)
                         {
-                            var device = device_key.OpenSubKey(disp_name);
+                            using (var device = device_key.OpenSubKey(disp_name))
                             if (device != null)
                             {
                                 foreach (var devicekey in device.GetSubKeyNames())
                                 {
                                     if (devicekey != null && devicekey.Length > 0)
                                     {
-                                        var port_key = device.OpenSubKey(devicekey);
+                                        using (var port_key = device.OpenSubKey(devicekey))
                                         if (port_key != null)
                                         {
-                                            var port_name = port_key.OpenSubKey("Device Parameters");
+                                            using (var port_name = port_key.OpenSubKey("Device Parameters"))
                                             if (port_name != null)
                                             {
                                                 var port = port_name.GetValue("PortName");
