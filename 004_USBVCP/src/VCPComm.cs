@@ -376,7 +376,7 @@ namespace USB_VCP
                 foreach (string s1 in rk2.GetSubKeyNames())
                 {
                     RegistryKey rk3 = rk2.OpenSubKey(s1);
-                    if (rk3 == null) break;
+                    if (rk3 == null) continue;
                     foreach (string s2 in rk3.GetSubKeyNames())
                     {
                         if (string.IsNullOrEmpty(s2)) continue;
@@ -391,19 +391,24 @@ namespace USB_VCP
                                 RegistryKey rk5 = rk4.OpenSubKey(s3);
                                 if (rk5 == null) continue;
                                 RegistryKey rk6 = rk5.OpenSubKey("Device Parameters");
+                                rk5.Close();
                                 if (rk6 == null) continue;
                                 // A port is listed only if this value is a non-empty string that
                                 // also appears in the current port names.
                                 regvalue = (string)rk6.GetValue("PortName");
+                                rk6.Close();
                                 if (regvalue != null && regvalue is string && ((string)regvalue).Length > 0)
                                 {
                                     if (Array.IndexOf(ports, regvalue) >= 0)
                                         comports.Add((string)regvalue);
                                 }
                             }
+                            rk4.Close();
                         }
                     }
+                    rk3.Close();
                 }
+                rk2.Close();
             }
 
             // The list is empty when the Enum key cannot be opened or when no attached matching
