@@ -222,12 +222,13 @@ namespace USB_VCP
                     bool bResult = _SendPacket(packetSend);
                     if (bResult)
                     {
+                        DateTime dtDeadline = DateTime.Now.AddMilliseconds(waittime);
                         do
                         {
                             nErrorCode = _WaitPacket(packetSend.Command, out packetRecv, waittime);
                             if (nErrorCode >= 0)
                                 break;
-                        } while (nErrorCode > -5);      // repeat until normal return or comport disconnected
+                        } while (nErrorCode > -5 && dtDeadline > DateTime.Now);      // repeat until normal return, comport disconnected or wait time elapsed
                     }
                     else
                         nErrorCode = -5;

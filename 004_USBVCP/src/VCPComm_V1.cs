@@ -341,15 +341,16 @@ namespace USB_VCP
                     m_latestSendPacket = packetSend;
                     if (_SendPacket(packetSend))
                     {
+                        DateTime deadline = DateTime.Now.AddMilliseconds(waittime);
                         do
                         {
                             // Retries the wait, not the send, while the status is a negative error
-                            // that compares above DISCONNECTED. A timeout (0), a positive count or
-                            // DISCONNECTED itself stops it, so the request goes out once however
-                            // many framing errors arrive.
+                            // that compares above DISCONNECTED, until waittime has passed. A
+                            // timeout (0), a positive count or DISCONNECTED itself stops it, so the
+                            // request goes out once however many framing errors arrive.
                             iRecvStatus = _WaitPacket(packetSend.Command, out retval, waittime);
                         }
-                        while (iRecvStatus < 0 && iRecvStatus > (int)E_VCP_RECV_ERROR.DISCONNECTED);
+                        while (iRecvStatus < 0 && iRecvStatus > (int)E_VCP_RECV_ERROR.DISCONNECTED && deadline > DateTime.Now);
                     }
                     else
                     {

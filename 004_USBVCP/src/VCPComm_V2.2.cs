@@ -278,9 +278,9 @@ namespace USB_VCP
                     if (_SendPacket(packetSend) == true)
                     {
                         // Another wait is started only for a negative code above
-                        // ERROR_DISCONNECTED. A match or a time-out (0 or more) stops it, and so
-                        // does a disconnect. Each retry waits a full waittime again and counts as
-                        // a new request, so the total time can exceed waittime.
+                        // ERROR_DISCONNECTED, until waittime has passed. A match or a time-out (0
+                        // or more) stops it, and so does a disconnect.
+                        DateTime dtDeadline = DateTime.Now.AddMilliseconds(waittime);
                         do
                         {
                             //Request
@@ -291,7 +291,7 @@ namespace USB_VCP
                             {
                                 break;
                             }
-                        } while (_result > (int)PACKET_V2_BASE.RECV_ERROR.ERROR_DISCONNECTED);
+                        } while (_result > (int)PACKET_V2_BASE.RECV_ERROR.ERROR_DISCONNECTED && dtDeadline > DateTime.Now);
                     }
                     else
                     {

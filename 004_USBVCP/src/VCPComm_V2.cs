@@ -312,13 +312,13 @@ namespace USB_VCP
 					m_latestSendPacket = packetSend;
 					if (_SendPacket(packetSend))
 					{
+						DateTime deadline = DateTime.Now.AddMilliseconds(waittime);
 						do
 						{
-							// A read error from -1 to -4 starts a whole new wait with a new
-							// deadline, and this repeats for as long as such errors keep coming; a
-							// timeout (0) or a positive result ends the loop.
+							// A read error from -1 to -4 starts another wait until waittime has
+							// passed; a timeout (0) or a positive result ends the loop.
 							ret = _WaitPacket(packetSend.Command, out packetRecv, waittime);
-						} while (ret < 0 && ret > -5); // repeat if receive buffer is insufficient. except not connected
+						} while (ret < 0 && ret > -5 && deadline > DateTime.Now); // repeat if receive buffer is insufficient. except not connected
 					}
 					else
 					{
