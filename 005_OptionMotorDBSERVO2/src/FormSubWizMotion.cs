@@ -109,6 +109,8 @@ namespace OptionMotorDBSERVO2 {
             // Jogging starts disabled, and only CyclicUpdate turns it on.
             buttonNJog.Enabled = false;
             buttonPJog.Enabled = false;
+            pictureBoxONOFF.Image = Properties.Resources.Image_SVOFF;
+            m_AxisStatusBackup = 0;
         }
         /// <summary>
         /// Any empty or unparsable field keeps the wizard on this page. Move speed must fit uint
@@ -144,7 +146,9 @@ namespace OptionMotorDBSERVO2 {
                 return false;
             }
             int nCurPos = 0;
-            m_TargetDevice.Comm.Command_ReadObject(m_OBJ_CUR_POS.ID, ref nCurPos);
+            if (m_TargetDevice.Comm.Command_ReadObject(m_OBJ_CUR_POS.ID, ref nCurPos) == false) {
+                return false;
+            }
             // After this swap, StartPosition is always the mark nearer the current position. For
             // example, with current 100, left 900 and right 0, the stored start is 0 and the end
             // is 900.
@@ -347,11 +351,13 @@ namespace OptionMotorDBSERVO2 {
                 return false;
             }
             // Axis Acceleration Rate / Deceleration Rate.
-            nAcc = (uint)((((long)nSpeed - m_OBJ_START_SPD.value) * 1000.0f) / nAcc);
-            if (nAcc < m_OBJ_POS_ACCR.min) {
+            long nRate = (long)((((long)nSpeed - m_OBJ_START_SPD.value) * 1000.0f) / nAcc);
+            if (nRate < m_OBJ_POS_ACCR.min) {
                 nAcc = (uint)m_OBJ_POS_ACCR.min;
-            } else if (nAcc > m_OBJ_POS_ACCR.max) {
+            } else if (nRate > m_OBJ_POS_ACCR.max) {
                 nAcc = (uint)m_OBJ_POS_ACCR.max;
+            } else {
+                nAcc = (uint)nRate;
             }
             if (m_TargetDevice.Comm.Command_WriteObject(m_OBJ_POS_ACCR.ID, (int)nAcc, out nResult) == false) {
                 textBoxJogAcc.Focus();
