@@ -145,8 +145,10 @@ namespace OptionMotorDBSERVO2
 				return false;
 			}
 
-			// Only types 1 and 2 pass; type 0 or no selection keeps the page without a message.
-			if (radioButtonMotorType1.Checked)
+			// Types 0, 1 and 2 pass; no selection keeps the page without a message.
+			if (radioButtonMotorType0.Checked)
+				bMechType = (byte)0;
+			else if (radioButtonMotorType1.Checked)
 				bMechType = (byte)1;
 			else if (radioButtonMotorType2.Checked)
 				bMechType = (byte)2;
@@ -190,7 +192,16 @@ namespace OptionMotorDBSERVO2
 				m_CalibrationData.bUseEncCnt = 0x00;
 				m_TargetDevice.Comm.Command_ReadObject(useEnCntObj.ID, ref m_CalibrationData.bUseEncCnt);
 				if (m_CalibrationData.bUseEncCnt == 0x01)
-					m_TargetDevice.Comm.Command_WriteObject(useEnCntObj.ID, 0x00, out bErrorCode);
+				{
+					if (m_TargetDevice.Comm.Command_WriteObject(useEnCntObj.ID, 0x00, out bErrorCode) == false)
+					{
+						MessageBox.Show(Resources.MESSAGE_ENCCALIB_FAIL_COMMERR,
+							Resources.MSGTITLE_ENCCALIBRATION_FAIL,
+							MessageBoxButtons.OK, MessageBoxIcon.Error);
+						m_Logger.Fatal("CALIB-CRT Failed to disable encoder count! (result: {0})", bErrorCode);
+						return false;
+					}
+				}
 			}
 
 			// Copied only after validation and the first device commands have passed. The casts
