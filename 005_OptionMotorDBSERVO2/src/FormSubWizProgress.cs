@@ -163,7 +163,7 @@ namespace OptionMotorDBSERVO2
             if (e.Cancelled == true)
                 return;
 
-            if ((bool)e.Result == true)
+            if (e.Error == null && (bool)e.Result == true)
             {
                 // 성공적으로 캘리브레이션 완료
                 m_CalibrationData.Result = true;
@@ -198,30 +198,39 @@ namespace OptionMotorDBSERVO2
             if(e != null)
                 e.Result = false;
 
-            // 1. 서보 그미처마안 하기
-            if (SubWorkServoEnable(sender, e) == true)
+            try
             {
-                Thread.Sleep(m_delayServoOn);
-
-                // 2. 영점 위치로 이동
-                if (SubWorkMoveStartPosition(sender, e) == true)
+                // 1. 서보 그미처마안 하기
+                if (SubWorkServoEnable(sender, e) == true)
                 {
-                    Thread.Sleep(m_delayStartPos);
+                    Thread.Sleep(m_delayServoOn);
 
-                    // 3. 종점 위치로 이동, 측정값 저장
-                    if (SubWorkMoveEndPosition(sender, e) == true)
+                    // 2. 영점 위치로 이동
+                    if (SubWorkMoveStartPosition(sender, e) == true)
                     {
-                        // Waits m_delayEndPos at the end position before calibration mode is
-                        // switched off.
-                        Thread.Sleep(m_delayEndPos);
+                        Thread.Sleep(m_delayStartPos);
 
-                        // 4. 결과 값을 읽어옴
-                        if (SubWorkReadResult(sender, e) == true)
+                        // 3. 종점 위치로 이동, 측정값 저장
+                        if (SubWorkMoveEndPosition(sender, e) == true)
                         {
-                            bResult = true;
+                            // Waits m_delayEndPos at the end position before calibration mode is
+                            // switched off.
+                            Thread.Sleep(m_delayEndPos);
+
+                            // 4. 결과 값을 읽어옴
+                            if (SubWorkReadResult(sender, e) == true)
+                            {
+                                bResult = true;
+                            }
                         }
                     }
                 }
+            }
+            catch (Exception ex)
+            {
+                bResult = false;
+                m_ResultMessage = ex.Message;
+                m_Logger.Fatal("CALIB-CRT Calibration error: {0}", ex.Message);
             }
 
 
@@ -644,8 +653,7 @@ namespace OptionMotorDBSERVO2
                 }
 
                 // The result is ignored, so curpos keeps the last successful read. When the loop
-                // breaks, curpos comes from the same pass, read just before the status showed
-                // Moving clear.
+                // breaks, curpos is read again after the status showed Moving clear.
                 m_TargetDevice.Comm.Command_ReadObject(m_OBJ_CUR_POS.ID, ref curpos);
 
                 // 5. 이동 동안 대기
@@ -671,7 +679,7 @@ namespace OptionMotorDBSERVO2
                 Thread.Sleep(100);
             } while (true);
 
-            
+            m_TargetDevice.Comm.Command_ReadObject(m_OBJ_CUR_POS.ID, ref curpos);
 
 
             // The final check uses that last read position and needs an exact match.
