@@ -225,32 +225,33 @@ namespace OptionMotorDBSERVO2
             VCPComm_MotorDB vcpComm = device.MotorDB as VCPComm_MotorDB;
             if (vcpComm == null) { return; }
 
-            OpenFileDialog dialog = new OpenFileDialog();
-
             DOWNLOAD_RESULT ret = DOWNLOAD_RESULT.DOWNLOAD_ERROR_WRONG_FILE;
-            // The device base type selects both the file filter and the parser. Cancelling the
-            // dialog returns without a message.
-            if (device.ModelDesc.BaseType == DEVICE_TYPE.DEVICE_POS)
+            using (OpenFileDialog dialog = new OpenFileDialog())
             {
-                // POS FW
-                dialog.Filter = Properties.Resources.KEYWORD_MOTORDBFILE_POS;
-                if( dialog.ShowDialog() != DialogResult.OK)
+                // The device base type selects both the file filter and the parser. Cancelling the
+                // dialog returns without a message.
+                if (device.ModelDesc.BaseType == DEVICE_TYPE.DEVICE_POS)
                 {
-                    return;
-                }
+                    // POS FW
+                    dialog.Filter = Properties.Resources.KEYWORD_MOTORDBFILE_POS;
+                    if( dialog.ShowDialog() != DialogResult.OK)
+                    {
+                        return;
+                    }
 
-                ret = MotorDBPOS.DownloadFromFile(vcpComm.Comm, dialog.FileName);
-            }
-            else
-            {
-                //SERVO FW
-                dialog.Filter = Properties.Resources.KEYWORD_MOTORDBFILE;
-                if (dialog.ShowDialog() != DialogResult.OK)
+                    ret = MotorDBPOS.DownloadFromFile(vcpComm.Comm, dialog.FileName);
+                }
+                else
                 {
-                    return;
-                }
+                    //SERVO FW
+                    dialog.Filter = Properties.Resources.KEYWORD_MOTORDBFILE;
+                    if (dialog.ShowDialog() != DialogResult.OK)
+                    {
+                        return;
+                    }
 
-                ret = MotorDBSERVO2.DownloadFromFile(vcpComm.Comm, dialog.FileName);
+                    ret = MotorDBSERVO2.DownloadFromFile(vcpComm.Comm, dialog.FileName);
+                }
             }
             string message;
             switch (ret)
@@ -327,6 +328,7 @@ namespace OptionMotorDBSERVO2
                 {
                     FormSERVO2EncRes form = new FormSERVO2EncRes(vcpComm.Comm);
                     form.ShowDialog();
+                    form.Dispose();
                 }
             }
         }
@@ -339,6 +341,7 @@ namespace OptionMotorDBSERVO2
                 // VCP manager cast used by the other helpers.
                 FormCalibrationWizard form = new FormCalibrationWizard(device);
                 form.ShowDialog();
+                form.Dispose();
             }
         }
 
@@ -348,17 +351,19 @@ namespace OptionMotorDBSERVO2
             VCPComm_MotorDB vcpComm = device.MotorDB as VCPComm_MotorDB;
             if (vcpComm == null) { return; }
 
-            OpenFileDialog dialog = new OpenFileDialog();
-
-            dialog.Filter = Properties.Resources.KEYWORD_MOTORINFOFILE;
-            if (dialog.ShowDialog() != DialogResult.OK)
+            DOWNLOAD_RESULT ret;
+            using (OpenFileDialog dialog = new OpenFileDialog())
             {
-                return;
-            }
+                dialog.Filter = Properties.Resources.KEYWORD_MOTORINFOFILE;
+                if (dialog.ShowDialog() != DialogResult.OK)
+                {
+                    return;
+                }
 
-            // Same result handling as MotorDBDownload, but with motor-information messages and
-            // titles. On success the list is reloaded.
-            DOWNLOAD_RESULT ret = MotorDBSERVO2.DownloadMotorInfoFromFile(vcpComm.Comm, dialog.FileName);
+                // Same result handling as MotorDBDownload, but with motor-information messages and
+                // titles. On success the list is reloaded.
+                ret = MotorDBSERVO2.DownloadMotorInfoFromFile(vcpComm.Comm, dialog.FileName);
+            }
             string message;
             switch (ret)
             {
@@ -438,7 +443,9 @@ namespace OptionMotorDBSERVO2
                 if (itemMotorDB != null)
                 {
                     FormEditor formEditor = new FormEditor(m_MotorDBManager.Comm, itemMotorDB, itemNestMotorDB);
-                    if (formEditor.ShowDialog() == DialogResult.OK)
+                    DialogResult editorResult = formEditor.ShowDialog();
+                    formEditor.Dispose();
+                    if (editorResult == DialogResult.OK)
                     {
                         int readValue;
                         // After the dialog closes with OK, the parameter is read back from the
@@ -504,9 +511,10 @@ namespace OptionMotorDBSERVO2
         /// </summary>
         private void InitializeComponent()
         {
+            this.components = new System.ComponentModel.Container();
             System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(SubFormMotorDBTable));
             this.treeListMotorDB = new DevExpress.XtraTreeList.TreeList();
-            this.contextMenuStripMotorDBTable = new System.Windows.Forms.ContextMenuStrip();
+            this.contextMenuStripMotorDBTable = new System.Windows.Forms.ContextMenuStrip(this.components);
             this.menuitemMotorDBEdit = new System.Windows.Forms.ToolStripMenuItem();
             this.toolStripMenuItem2 = new System.Windows.Forms.ToolStripSeparator();
             this.menuitemMotorDBRefresh = new System.Windows.Forms.ToolStripMenuItem();
