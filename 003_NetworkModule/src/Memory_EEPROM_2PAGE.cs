@@ -103,15 +103,15 @@ namespace NetworkModule
         {
             m_listParams = null;
             m_listInfo = null;
-            if (m_Buffer == null) return false;
+            if (m_Buffer == null || m_Buffer.Length < m_Buffer.Length / 2 + 8) return false;
 
             // The buffer is split into two equal halves, one per page. An 8192-byte dump gives
             // 4096-byte pages with 512 slots each, and TotalSpace covers one page.
             m_nPageSize = BufferSize / 2;
             m_nTotalMemorySpace = (Int32)(BufferSize / SIZE_ITEM / 2);
 
-            // The second page's status is read at the half-way offset, so the buffer needs at
-            // least BufferSize/2 + 8 bytes, otherwise BitConverter throws.
+            // The second page's status is read at the half-way offset; a buffer shorter than
+            // BufferSize/2 + 8 bytes was refused above.
             m_Page1Status = BitConverter.ToUInt32(m_Buffer, (Int32)0);
             m_Page2Status = BitConverter.ToUInt32(m_Buffer, (Int32)m_nPageSize);
 
