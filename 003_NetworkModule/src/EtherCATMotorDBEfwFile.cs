@@ -68,9 +68,10 @@ namespace NetworkModule
 
             // Any exception ends parsing and keeps the records built so far. An unreadable file
             // therefore yields an empty buffer.
+            StreamReader file = null;
             try
             {
-                var file = new StreamReader(sMotorDBFilePathName);
+                file = new StreamReader(sMotorDBFilePathName);
                 string strline;
                 int iIndex = 0;
                 int iDataAddr = 0;
@@ -112,7 +113,7 @@ namespace NetworkModule
                 }
                 file.Close();
             }
-            catch(Exception ) { }
+            catch(Exception ) { file?.Close(); }
 
             return buffers.ToArray();
         }
