@@ -160,6 +160,8 @@ namespace Tests.EtherCAT
             string damaged = Path.Combine(dir, "SIMDRIVE_DAMAGED.efw");
             File.WriteAllBytes(damaged, bytes);
             Assert.Equal(FWUPDATE_RESULT.RESULT_ERR_FILECHECKSUM, Update(damaged));
+            File.WriteAllBytes(damaged, bytes.Take(bytes.Length - 16).ToArray());
+            Assert.Equal(FWUPDATE_RESULT.RESULT_ERR_FILEACCESS, Update(damaged));
             Assert.Equal(FWUPDATE_RESULT.RESULT_ERR_FILENOTEXIST, Update(Path.Combine(dir, "none.efw")));
         }
     }

@@ -41,6 +41,7 @@ namespace Tests.Network
             Put(buf, 0, 0x00000000, 0);         // both pages valid
             Assert.Null(MemoryContentManager.Find(1, buf));
             Assert.Null(MemoryContentManager.Find(7, buf));
+            Assert.Null(MemoryContentManager.Find(1, new byte[14]));
         }
 
         [Fact]
@@ -58,6 +59,15 @@ namespace Tests.Network
             Assert.Equal(33, Assert.Single(memory.Parameters[1].Previous).Value);
             Assert.Equal(4, memory.UsedSpace);
             Assert.Equal("Page Valid", memory.Info["Page Status"]);
+            Assert.Null(MemoryContentManager.Find(2, new byte[3]));
+        }
+
+        [Fact]
+        public void MapListReadEndsWhenTheDriveDoesNotAnswer()
+        {
+            var read = System.Threading.Tasks.Task.Run(() => new StorageMemoryMap(new USB_VCP.VCPComm_V2()).ReadMemoryMapInfo());
+            Assert.True(read.Wait(5000));
+            Assert.False(read.Result);
         }
     }
 

@@ -39,6 +39,8 @@ namespace Tests.Network
             Assert.Equal(DOWNLOAD_RESULT.FILEOPEN, new MotorDBFile_json().LoadFile(Path.Combine(Path.GetTempPath(), "no-such-motordb.json")));
             Assert.Equal(DOWNLOAD_RESULT.FILEOPEN, new MotorDBFile_json().LoadFile(Write("MAD1\nMDA2")));
             Assert.Equal(DOWNLOAD_RESULT.FILEOPEN, new MotorDBFile_json().LoadFile(Write(Json("2.0.0", "{\"Operation\":\"MDA\",\"Index\":1,\"Data\":1}"))));
+            Assert.Equal(DOWNLOAD_RESULT.WRONGFILE, new MotorDBFile_json().LoadFile(Write("{\"Operations\":[]}")));
+            Assert.Equal(DOWNLOAD_RESULT.WRONGFILE, new MotorDBFile_json().LoadFile(Write("{\"Info\":{\"Product_Type\":\"SERVO\",\"JSON_Ver\":\"1.0.0\"}}")));
             var file = new MotorDBFile_json();
             Assert.Equal(DOWNLOAD_RESULT.WRONGFILE, file.LoadFile(Write(Json("1.0.0", "{\"Operation\":\"MDA\",\"Index\":1,\"Data\":1},{\"Operation\":\"X\",\"Index\":1,\"Data\":1}"))));
             Assert.False(file.Loaded);

@@ -85,6 +85,29 @@ namespace Tests.USBVCP
         }
 
         [Fact]
+        public void ReplyWaitEndsWhileGarbageKeepsComing()
+        {
+            var clock = Stopwatch.StartNew();
+            // Once nothing reads the port, the writes block until Dispose ends socat.
+            new Thread(() =>
+            {
+                try
+                {
+                    using (var far = new FileStream(m_far + "a", FileMode.Open, FileAccess.Write))
+                        while (clock.ElapsedMilliseconds < 3000)
+                        {
+                            far.Write(Enumerable.Repeat((byte)0x55, 100).ToArray(), 0, 100);
+                            far.Flush();
+                            Thread.Sleep(2);
+                        }
+                }
+                catch (IOException) { }
+            }) { IsBackground = true }.Start();
+            Assert.Null(m_comm.SendAndWaitPacket(new PACKET_V2_COMM { Command = 0x00 }, 100));
+            Assert.True(clock.ElapsedMilliseconds < 1000);
+        }
+
+        [Fact]
         public void ReplyWaitSkipsOtherVersionAndJoinsLogParts()
         {
             Feed(Frame(1, 0x00, 0x11),
