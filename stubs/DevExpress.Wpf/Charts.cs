@@ -1,5 +1,5 @@
 // Stand-in for DevExpress.Xpf.Charts (not the vendor's library): the crosshair enums that
-// 002_AutotuningModule's graph view model names.
+// AutotuningModule's graph view model names.
 namespace DevExpress.Xpf.Charts
 {
     public enum CrosshairSnapMode

@@ -1,5 +1,5 @@
 // Stand-in for DevExpress.Mvvm (not the vendor's library): only the members that
-// 002_AutotuningModule calls, written from its callers.
+// AutotuningModule calls, written from its callers.
 using System;
 using System.Linq.Expressions;
 using System.Threading.Tasks;

@@ -1,5 +1,5 @@
 // Stand-in for DevExpress.Mvvm.UI (not the vendor's library): the XAML behaviour collection and
-// the notification service that 002_AutotuningModule's Autotuning.xaml declares, written from
+// the notification service that AutotuningModule's Autotuning.xaml declares, written from
 // their callers. The service shows each notification as a small topmost window.
 using System;
 using System.Threading.Tasks;

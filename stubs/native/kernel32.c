@@ -1,7 +1,7 @@
 /*
  * Stand-in for the Windows kernel32 private-profile (INI file) functions, which Mono lacks.
- * Called through [DllImport("kernel32")] by IniFile (003_NetworkModule, CharSet Ansi: Mono
- * passes UTF-8, found here under the A names) and NativeMethods (002_AutotuningModule, CharSet
+ * Called through [DllImport("kernel32")] by IniFile (NetworkModule, CharSet Ansi: Mono
+ * passes UTF-8, found here under the A names) and NativeMethods (AutotuningModule, CharSet
  * Unicode: UTF-16, the W names); Mono tries the name with the A/W suffix when the plain name is
  * not exported. Files are read and written as UTF-8 text with CRLF line ends; sections and keys
  * match case-insensitively (ASCII); values are trimmed and lose one pair of enclosing quotes.

@@ -1,11 +1,11 @@
 """Simulated drive, autotuning area (stand-in for the drive's autotuning firmware): the drive
-commands 48-53 (0x30-0x35) that the autotuning screen (002_AutotuningModule) sends through
+commands 48-53 (0x30-0x35) that the autotuning screen (AutotuningModule) sends through
 Command_Autotuning over V2's 0x41, answered from the drive's own tuning state, and the two
 read-only parameters it reads by name, PULSEPERREVOLUTION (object 48) and DriveSpeedMax (object
 49). The servo on/off and alarm reset commands it sends on OBJ_COMMAND are served by motordb.py's
 axis, which keeps the servo-on bit of OBJ_STATUS that a run needs.
 
-Bit layouts are those of 002's AtCommand classes:
+Bit layouts are those of AutotuningModule's AtCommand classes:
   0x30 control  Data2 low half AE, JS, AS, TS (bits 0-3), AH (4-5), AR (6); the high half masks
                 which of them the request sets. Reply Data1 = ready | status << 1, Data2 = the
                 flags as they now stand with the request's masks echoed.

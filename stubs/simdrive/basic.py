@@ -5,7 +5,7 @@ import time
 
 from simdrive import u8, u16, u32, i32, cstr
 
-# Identity; the model description 004_USBVCP/ModelDesc/model_SIMDRIVE.xml matches these.
+# Identity; the model description USB_VCP/ModelDesc/model_SIMDRIVE.xml matches these.
 DEVICE_NAME = "SIMDRIVE-SERVO"
 VENDOR_ID = 0x0FA00000		# picks the SERVO ESI resource for the diagnosis texts
 PRODUCT_CODE = 0x00000101
@@ -48,7 +48,7 @@ MOTION_OBJECTS = {
 	0xF0: [RW, 0, 0xFFFF, 0],			# V1 E_STANDARD_OBJECT.CLEAR_ERROR_HISTORY
 }
 
-# EtherCAT object dictionary. CoE data types and access bits as 003 EtherCATObjectBase reads them.
+# EtherCAT object dictionary. CoE data types and access bits as NetworkModule's EtherCATObjectBase reads them.
 BOOL, I8, I16, I32, U8, U16, U32, STR = 0x01, 0x02, 0x03, 0x04, 0x05, 0x06, 0x07, 0x09
 R, RWA = 0x0007, 0x003F
 BACKUP = 0x0100

@@ -43,7 +43,7 @@ namespace Tests.EtherCAT
     public class EtherCATJobTests : IClassFixture<EtherCATDevice>
     {
         static readonly ResourceManager Res = new ResourceManager("OptionEtherCAT.Properties.Resources", typeof(FormEditValue).Assembly);
-        internal static readonly string Example = Path.Combine(DriveFixture.RepoRoot, "001_OptionEtherCAT", "Examples", "SIMDRIVE_FW_V1.02.01.efw");
+        internal static readonly string Example = Path.Combine(DriveFixture.RepoRoot, "OptionEtherCAT", "Examples", "SIMDRIVE_FW_V1.02.01.efw");
         readonly DevicePOS device;
         readonly VCPComm_EtherCAT ecat;
 

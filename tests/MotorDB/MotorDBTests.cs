@@ -41,7 +41,7 @@ namespace Tests.MotorDB
     public class MotorDBTests : IClassFixture<MotorDBDevice>
     {
         static readonly ResourceManager Res = new ResourceManager("OptionMotorDBSERVO2.Properties.Resources", typeof(SubFormMotorDBTable).Assembly);
-        static readonly string Examples = Path.Combine(DriveFixture.RepoRoot, "005_OptionMotorDBSERVO2", "Examples");
+        static readonly string Examples = Path.Combine(DriveFixture.RepoRoot, "OptionMotorDBSERVO2", "Examples");
         readonly DevicePOS device;
 
         public MotorDBTests(MotorDBDevice fixture)

@@ -1,7 +1,7 @@
 #!/bin/sh
 # Starts the program with the simulated drive (stubs/drive.sh) and stops the drive again when
-# the program exits. Build first: dotnet build 006_ServoDrive/ServoDrive.csproj
-#   006_ServoDrive/start.sh [PORT] [--v1]   (PORT defaults to /dev/ttyACM9)
+# the program exits. Build first: dotnet build ServoDrive/ServoDrive.csproj
+#   ServoDrive/start.sh [PORT] [--v1]   (PORT defaults to /dev/ttyACM9)
 # The pty shim (stubs/native/bin/libptymodem.so) lets SerialPort.Open() set the modem lines.
 ROOT=$(cd "$(dirname "$0")/.." && pwd)
 PORT=/dev/ttyACM9
@@ -10,4 +10,4 @@ case "$1" in /*) PORT=$1; shift;; esac
 trap '"$ROOT/stubs/drive.sh" stop "$PORT"' EXIT
 trap 'exit 130' INT TERM
 MONO_IOMAP=all LD_PRELOAD="$ROOT/stubs/native/bin/libptymodem.so" \
-	mono "$ROOT/006_ServoDrive/bin/Debug/net48/ServoDrive.exe"
+	mono "$ROOT/ServoDrive/bin/Debug/net48/ServoDrive.exe"
