@@ -120,7 +120,7 @@ namespace NetworkModule
 			// Lets the device clear m_Device when its link closes.
 			m_Device.CommClosed += Device_CommClosed;
 
-			((IVCPComm_LOG)m_Device.Comm).Command_SayHello();
+			m_Device.Comm.Command_SayHello();
 			return CONNECT_RESULT.SUCCESS;
 		}
 		private CONNECT_RESULT ConnectVCPV2(string sPortName)
@@ -178,7 +178,7 @@ namespace NetworkModule
 			m_Device = new DevicePOS(comm, netFunc, modeldesc);
 			m_Device.CommClosed += Device_CommClosed;
 
-			((IVCPComm_LOG)m_Device.Comm).Command_SayHello();
+			m_Device.Comm.Command_SayHello();
 			return CONNECT_RESULT.SUCCESS;
 		}
 

@@ -63,7 +63,7 @@ namespace NetworkModule
 			{
 				if (Comm == null)
 					return false;
-				return ((IVCPComm_EtherCAT)Comm).isCMD_Available_EtherCATRegister;
+				return Comm.isCMD_Available_EtherCATRegister;
 			}
 		}
 		public bool isCMD_Available_EtherCATPacketTiming
@@ -72,7 +72,7 @@ namespace NetworkModule
 			{
 				if (Comm == null)
 					return false;
-				return ((IVCPComm_EtherCAT)Comm).isCMD_Available_PacketTiming;
+				return Comm.isCMD_Available_PacketTiming;
 			}
 		}
 
@@ -91,7 +91,7 @@ namespace NetworkModule
 		public bool CheckNetworkFeatures()
 		{
 			Comm.CheckFeatures();
-			((IVCPComm_EtherCAT)Comm).CheckEtherCATFeatures();
+			Comm.CheckEtherCATFeatures();
 
 			return true;
 		}
@@ -134,10 +134,10 @@ namespace NetworkModule
 				value = objswver.ToString();
 				infos.Add(title, value);
 			}
-			if (Comm.IsConnected && ((IVCPComm_EtherCAT)Comm).isCMD_Available_EtherCATRegister)
+			if (Comm.IsConnected && Comm.isCMD_Available_EtherCATRegister)
 			{
 				byte[] bytes;
-				if (((IVCPComm_EtherCAT)Comm).Command_ECAT_ReadECATRegister(0x0010, 2, out bytes))
+				if (Comm.Command_ECAT_ReadECATRegister(0x0010, 2, out bytes))
 				{
 					// nodeID - 0x0010 : Physical Address
 					title = Properties.Resources.KEYWORD_INFO_PHYSICALADDR;
@@ -146,7 +146,7 @@ namespace NetworkModule
 					value = BitConverter.ToUInt16(bytes, 0).ToString();
 					infos.Add(title, value);
 				}
-				if (((IVCPComm_EtherCAT)Comm).Command_ECAT_ReadECATRegister(0x0012, 2, out bytes))
+				if (Comm.Command_ECAT_ReadECATRegister(0x0012, 2, out bytes))
 				{
 					// nodeID - 0x0012 : Configured station alias
 					title = Properties.Resources.KEYWORD_INFO_CSA;
@@ -172,15 +172,15 @@ namespace NetworkModule
 
 				byte[] buffer;
 				ushort errorcode;
-				if (((IVCPComm_EtherCAT)Comm).Command_ECAT_ReadObjectBuffer(ECATOBJID_DEVICENAME, 0, out buffer, out errorcode) && errorcode == 0)
+				if (Comm.Command_ECAT_ReadObjectBuffer(ECATOBJID_DEVICENAME, 0, out buffer, out errorcode) && errorcode == 0)
 					devicename = Encoding.Default.GetString(buffer).Replace("\0", string.Empty);
-				if (((IVCPComm_EtherCAT)Comm).Command_ECAT_ReadObjectBuffer(ECATOBJID_IDENTITY, 1, out buffer, out errorcode) && errorcode == 0)
+				if (Comm.Command_ECAT_ReadObjectBuffer(ECATOBJID_IDENTITY, 1, out buffer, out errorcode) && errorcode == 0)
 					vendorid = BitConverter.ToUInt32(buffer, 0);
-				if (((IVCPComm_EtherCAT)Comm).Command_ECAT_ReadObjectBuffer(ECATOBJID_IDENTITY, 2, out buffer, out errorcode) && errorcode == 0)
+				if (Comm.Command_ECAT_ReadObjectBuffer(ECATOBJID_IDENTITY, 2, out buffer, out errorcode) && errorcode == 0)
 					productcode = BitConverter.ToUInt32(buffer, 0);
-				if (((IVCPComm_EtherCAT)Comm).Command_ECAT_ReadObjectBuffer(ECATOBJID_HARDWAREVERSION, 0, out buffer, out errorcode) && errorcode == 0)
+				if (Comm.Command_ECAT_ReadObjectBuffer(ECATOBJID_HARDWAREVERSION, 0, out buffer, out errorcode) && errorcode == 0)
 					hwver = Encoding.Default.GetString(buffer).Replace("\0", string.Empty);
-				if (((IVCPComm_EtherCAT)Comm).Command_ECAT_ReadObjectBuffer(ECATOBJID_SOFTWAREVERSION, 0, out buffer, out errorcode) && errorcode == 0)
+				if (Comm.Command_ECAT_ReadObjectBuffer(ECATOBJID_SOFTWAREVERSION, 0, out buffer, out errorcode) && errorcode == 0)
 					swver = Encoding.Default.GetString(buffer).Replace("\0", string.Empty);
 
 				// An empty or unparsable swver gives an empty array.
@@ -189,7 +189,7 @@ namespace NetworkModule
 			}
 			else if(Comm is VCPComm_V2)
 			{
-				return ((IVCPComm_COMM)Comm).GetModelComparator();
+				return Comm.GetModelComparator();
 			}
 
 			return null;
@@ -434,7 +434,7 @@ namespace NetworkModule
 		}
 		private void ReadECATMonitorStatus()
 		{
-			if(((IVCPComm_EtherCAT)Comm).Command_ECAT_WatchObjects(ref MonitorStatus))
+			if(Comm.Command_ECAT_WatchObjects(ref MonitorStatus))
 			{
 				// Only the low nibble of AL status is the state. Higher bits such as the error
 				// flag are dropped, so 0x14 gives 0x04 (SAFEOP).
@@ -447,7 +447,7 @@ namespace NetworkModule
 				// the first poll in SAFEOP or OP always reads it.
 				if (Status_ESM >= ECM_SAFEOP && Status_ESM_backup <= ECM_SAFEOP)
 				{
-					if (((IVCPComm_EtherCAT)Comm).Command_ECAT_ReadObjectBuffer(0x1C32, 1, out buffer, out errorcode) && errorcode == 0)
+					if (Comm.Command_ECAT_ReadObjectBuffer(0x1C32, 1, out buffer, out errorcode) && errorcode == 0)
 					{
 						// Only the low byte of the 16-bit value is kept.
 						this.Status_SyncType = (byte)BitConverter.ToUInt16(buffer, 0);
@@ -487,8 +487,8 @@ namespace NetworkModule
 			// Throttles register reads to at most once per second.
 			if (bUpdateECATNetworkStatus && m_timeNetworkStatusUpdate < DateTime.Now)
 			{
-				if (((IVCPComm_EtherCAT)Comm).Command_ECAT_ReadECATRegister(0x0110, 2, out byte[] bytes110) &&
-					((IVCPComm_EtherCAT)Comm).Command_ECAT_ReadECATRegister(0x0300, 20, out byte[] bytes300))
+				if (Comm.Command_ECAT_ReadECATRegister(0x0110, 2, out byte[] bytes110) &&
+					Comm.Command_ECAT_ReadECATRegister(0x0300, 20, out byte[] bytes300))
 				{
 					// Offsets are relative to 0x0300, so 0x0C and 0x0D are registers 0x030C and
 					// 0x030D.

@@ -75,9 +75,9 @@ namespace OptionEtherCAT
             if (this.GetValue(out int newvalue) == false) { return; }
 
             // SetValue must come first, because the write sends m_objinfo.buffer.
-            if (m_objinfo.SetValue((int)newvalue) == false) { return; }
+            if (m_objinfo.SetValue(newvalue) == false) { return; }
 
-            if (((IVCPComm_EtherCAT)m_EtherCAT.Comm).Command_ECAT_WriteObjectBuffer(m_objinfo.ID, m_objinfo.SubIndex, m_objinfo.buffer, m_objinfo.Length, out ushort result, 50) == true)
+            if (m_EtherCAT.Comm.Command_ECAT_WriteObjectBuffer(m_objinfo.ID, m_objinfo.SubIndex, m_objinfo.buffer, m_objinfo.Length, out ushort result, 50) == true)
             {
                 // A result of 0 means the drive accepted the value. Any other code is turned into
                 // a message and the dialog stays open.

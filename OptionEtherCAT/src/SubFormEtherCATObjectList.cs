@@ -117,10 +117,10 @@ namespace OptionEtherCAT
 				if (ecatObject != null)
 				{
 					byte[] buffer;
-					ushort actualSize;
+					ushort result;
 					// If the device is offline or the read fails, the cells are redrawn from the
 					// cached buffer.
-					if (m_TargetDevice.IsConnected() && ((IVCPComm_EtherCAT)m_EtherCAT.Comm).Command_ECAT_ReadObjectBuffer(ecatObject.ID, ecatObject.SubIndex, out buffer, out actualSize) && actualSize == 0)
+					if (m_TargetDevice.IsConnected() && m_EtherCAT.Comm.Command_ECAT_ReadObjectBuffer(ecatObject.ID, ecatObject.SubIndex, out buffer, out result) && result == 0)
 					{
 						ecatObject.buffer = buffer;
 					}

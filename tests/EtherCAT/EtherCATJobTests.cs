@@ -141,7 +141,7 @@ namespace Tests.EtherCAT
         {
             Assert.Equal(FWUPDATE_RESULT.RESULT_SUCCESS_REBOOT, Update(Example));
             var block = new MEMORY_DATA_BLOCK();
-            Assert.True(((IVCPComm_MEMORY)device.Comm).Command_Memory_Read(1, 0x08040000 + 256, 32, ref block));
+            Assert.True(device.Comm.Command_Memory_Read(1, 0x08040000 + 256, 32, ref block));
             Assert.Equal(File.ReadAllBytes(Example).Skip(256).Take(32), block.data);
         }
 
