@@ -67,7 +67,7 @@ namespace NetworkModule
 		private CONNECT_RESULT ConnectVCPV1(string sPortName)
 		{
 			VCPComm_V1 comm = new VCPComm_V1();
-			if (((VCPComm)comm).Connect(sPortName) == false)
+			if (comm.Connect(sPortName) == false)
 			{
 				m_Logger.Fatal("Failed to open Port ({0}).", sPortName);
 				return CONNECT_RESULT.FAIL_CONNECT_PORT;
@@ -75,7 +75,7 @@ namespace NetworkModule
 			//test communication
 			if (comm.Verify_Communication() == false)
 			{
-				((VCPComm)comm).Close();
+				comm.Close();
 				return CONNECT_RESULT.FAIL_VERIFY_CONNECTION;
 			}
 			m_Logger.Fatal("VCP V1 connected.");
@@ -91,13 +91,13 @@ namespace NetworkModule
 				}
 				else
 				{
-					((VCPComm)comm).Close();
+					comm.Close();
 					return CONNECT_RESULT.UNKNOWN_NETWORK;
 				}
 			}
 			else
 			{
-				((VCPComm)comm).Close();
+				comm.Close();
 				return CONNECT_RESULT.FAIL_READ_NETWORK_TYPE;
 			}
 
@@ -112,7 +112,7 @@ namespace NetworkModule
 			// Without a model description, no device is stored and the previous m_Device is kept.
 			if (modeldesc == null)
 			{
-				((VCPComm)comm).Close();
+				comm.Close();
 				return CONNECT_RESULT.NO_MODEL_DESC_FILE;
 			}
 
@@ -126,7 +126,7 @@ namespace NetworkModule
 		private CONNECT_RESULT ConnectVCPV2(string sPortName)
 		{
 			VCPComm_V2 comm = new VCPComm_V2();
-			if (((VCPComm)comm).Connect(sPortName) == false)
+			if (comm.Connect(sPortName) == false)
 			{
 				m_Logger.Fatal("Failed to open Port ({0}).", sPortName);
 				return CONNECT_RESULT.FAIL_CONNECT_PORT;
@@ -134,7 +134,7 @@ namespace NetworkModule
 			//test communication
 			if (comm.Verify_Communication() == false)
 			{
-				((VCPComm)comm).Close();
+				comm.Close();
 				return CONNECT_RESULT.FAIL_VERIFY_CONNECTION;
 			}
 			m_Logger.Fatal("VCP V2 connected.");
@@ -151,13 +151,13 @@ namespace NetworkModule
 				}
 				else
 				{
-					((VCPComm)comm).Close();
+					comm.Close();
 					return CONNECT_RESULT.UNKNOWN_NETWORK;
 				}
 			}
 			else
 			{
-				((VCPComm)comm).Close();
+				comm.Close();
 				return CONNECT_RESULT.FAIL_READ_NETWORK_TYPE;
 			}
 
@@ -171,7 +171,7 @@ namespace NetworkModule
 
 			if (modeldesc == null)
 			{
-				((VCPComm)comm).Close();
+				comm.Close();
 				return CONNECT_RESULT.NO_MODEL_DESC_FILE;
 			}
 

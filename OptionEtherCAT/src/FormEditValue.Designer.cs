@@ -31,6 +31,7 @@ namespace OptionEtherCAT
             this.comboBoxNewValue.FormattingEnabled = true;
             this.comboBoxNewValue.Name = "comboBoxNewValue";
             this.comboBoxNewValue.TextUpdate += new System.EventHandler(this.comboBoxNewValue_TextUpdate);
+            this.comboBoxNewValue.SelectedIndexChanged += new System.EventHandler(this.comboBoxNewValue_TextUpdate);
             // 
             // labelCurrentValue
             // 

@@ -47,8 +47,6 @@ namespace OptionEtherCAT
                     }
                     break;
             }
-
-            this.comboBoxNewValue.SelectedIndexChanged += comboBoxNewValue_TextUpdate;
         }
         #endregion
 

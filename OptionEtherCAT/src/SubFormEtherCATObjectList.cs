@@ -127,7 +127,7 @@ namespace OptionEtherCAT
 					node.SetValue(Resources.KEYWORD_ECATOBJ_VALUE, ecatObject.ToString());
 					// Entries with sub-objects keep an empty hex cell, matching how the tree was
 					// built.
-					if (node.ParentNode != null || !(ecatObject is EtherCATObjectInfo) || !((EtherCATObjectInfo)ecatObject).HasSubObjects)
+					if (!(ecatObject is EtherCATObjectInfo objectInfo && objectInfo.HasSubObjects))
 					{
 						node.SetValue(Resources.KEYWORD_ECATOBJ_HEXVALUE, ecatObject.ToHexString());
 					}
