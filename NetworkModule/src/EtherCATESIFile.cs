@@ -351,9 +351,8 @@ namespace NetworkModule
                     if (node_text != null)
                     {
                         msg = node_text.InnerText;
-                        // Dictionary.Add throws ArgumentException on a repeated TextId, and that
-                        // ends the whole load.
-                        list.Add(code, msg);
+                        // A repeated TextId keeps the later text.
+                        list[code] = msg;
                     }
                 }
             }

@@ -73,6 +73,11 @@ namespace Tests.EtherCAT
             Assert.Equal("01:02:05 after power-on", List(form, "listViewDiagnosis").Items[1].SubItems[1].Text);
             Ui.Call(typeof(SubFormDiagnosisHistory), form, "menuitemDiagHistoryShowInfo_Click", null, EventArgs.Empty);
             Assert.Equal(2, List(form, "listViewDiagnosis").Items.Count);
+            // A device description that repeats a TextId still gives its texts.
+            string esi = "<EtherCATInfo><Descriptions><Devices><Device><Type ProductCode=\"#x1\" RevisionNo=\"#x2\"/><Profile><DiagMessages>"
+                + "<DiagMessage><TextId>#x0001</TextId><MessageText>A</MessageText></DiagMessage><DiagMessage><TextId>#x0001</TextId><MessageText>B</MessageText></DiagMessage>"
+                + "</DiagMessages></Profile></Device></Devices></Descriptions></EtherCATInfo>";
+            Assert.Equal("B", EtherCATESIFile.LoadDiagnosisHistory(esi, 1, 2)[1]);
         }
 
         [Fact]
